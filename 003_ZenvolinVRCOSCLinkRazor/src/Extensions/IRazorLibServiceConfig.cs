@@ -1,0 +1,13 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Zenvolin.VRC.OSCLink.Razor.Extensions;
+
+public interface IRazorLibServiceConfig
+{
+    bool ShowTopRow { get; set; }
+
+    /// <summary>
+    /// Returns the same config so calls can be chained.
+    /// </summary>
+    IRazorLibServiceConfig UseSectionRenderer<T>() where T : ComponentBase;
+}
