@@ -33,11 +33,6 @@ namespace Zenvolin.Utilities
         }
 
         /// <summary>
-        /// Represents the specified <paramref name="t"/> as a collection of one item.
-        /// </summary>
-        public static IReadOnlyList<T> Yield<T>(this T t) => new SingleItemReadOnlyList<T>(t);
-
-        /// <summary>
         /// Flattens a collection of collecitons into a single collection.
         /// </summary>
         public static IEnumerable<T> Flatten<T>(this IEnumerable<IEnumerable<T>> nested) => nested.SelectMany(x => x);
@@ -173,7 +168,7 @@ namespace Zenvolin.Utilities
         /// <param name="walker">Function that returns a collection of related parent items.</param>
         /// <param name="resultSelector">Selects a result based on previous and current value.</param>
         public static IEnumerable<TResult> WalkMany<T, TResult>(this T item, Func<T, IEnumerable<T>> walker, Func<T, T, TResult> resultSelector)
-            => Yield(item).SelectWalk(walker, resultSelector);
+            => item.Yield().SelectWalk(walker, resultSelector);
 
         /// <summary>
         /// Traverses some hierarchy relationship for each item in a collection until no more items are returned.

@@ -4,25 +4,6 @@ using System.Collections.Generic;
 namespace Zenvolin.Utilities;
 
 /// <summary>
-/// Event arguments as used by <see cref="Observable{T}"/> when its value changes.
-/// </summary>
-public class ValueChangedEventArgs<T>(T old, T value) : EventArgs {
-	// Backing fields for their read-only external accessors below
-	private readonly T _old = old;
-	private readonly T _value = value;
-
-	/// <summary>
-	/// The previous value.
-	/// </summary>
-	public T Old => _old;
-
-	/// <summary>
-	/// The new value.
-	/// </summary>
-	public T Value => _value;
-}
-
-/// <summary>
 /// An <see cref="INotifyValueChanged{T}"/> that wraps a <see cref="T"/>.
 /// </summary>
 public class Observable<T> : INotifyValueChanged<T> {

@@ -64,7 +64,7 @@ namespace Zenvolin.DependencyInjection.Extensions
             // A returned Task is awaited and unwrapped, so a Task<int> method yields the boxed int
             // and a plain Task yields null; any other result is wrapped as completed.
             return result is Task task
-                ? Await(task)
+                ? Await(task, method.ReturnType)
                 : Task.FromResult(result);
         }
 
@@ -109,7 +109,7 @@ namespace Zenvolin.DependencyInjection.Extensions
 
             var result = @delegate.DynamicInvoke(args);
             return result is Task task
-                ? Await(task)
+                ? Await(task, @delegate.Method.ReturnType)
                 : Task.FromResult(result);
         }
 
@@ -159,9 +159,10 @@ namespace Zenvolin.DependencyInjection.Extensions
             });
         }
 
-        private static async Task<object?> Await(Task task)
+        private static async Task<object?> Await(Task task, Type returnType)
         {
-            var t = task.GetType();
+            // The declared type, since an async method's task is of an internal Task<T> subclass.
+            var t = returnType;
 
             // The definition of Task<T> itself, or of a generic subclass, counts as a
             // result-carrying task; other generic tasks fall through and yield null.

@@ -13,6 +13,18 @@ public static class Constants
     public static readonly string Environment;
     public static readonly string UserDataFolder;
 
+    /// <summary>
+    /// Environment is read from the ENVIRONMENT variable (Production when unset). UserDataFolder is
+    /// a per-user folder, or the folder the OSCLINK_USER_DATA variable names; it is created here.
+    /// </summary>
+    static Constants()
+    {
+        Environment = System.Environment.GetEnvironmentVariable("ENVIRONMENT") ?? "Production";
+        UserDataFolder = Path.GetFullPath(System.Environment.GetEnvironmentVariable("OSCLINK_USER_DATA")
+            ?? Path.Join(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create), "Zenvolin", "OSCLink"));
+        Directory.CreateDirectory(UserDataFolder);
+    }
+
     public static void LoadVersion(Assembly assembly)
     {
         var attr = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();

@@ -32,25 +32,3 @@ public interface IStateHub
     /// </summary>
     Task UpdateStateProperties(IReadOnlyList<StatePropertyUpdateModel> models);
 }
-
-/// <summary>
-/// Available methods for the Server to call.
-/// </summary>
-public interface IStateHubClient
-{
-    /// <summary>
-    /// Called when the state has been updated (Joined/Left session)
-    /// </summary>
-    /// <param name="destroyed">The session was destroyed, meaning any state has been cleaned up.</param>
-    Task OnStateUpdated(bool destroyed);
-    /// <summary>
-    /// Carries no data, so receivers must obtain the new menu separately.
-    /// </summary>
-    Task OnMenuUpdated();
-    /// <summary>
-    /// Server-side counterparts of UpdateStateProperty and UpdateStateProperties; DeserializeValue
-    /// turns Value into typed objects.
-    /// </summary>
-    Task OnStatePropertyUpdated(StatePropertyUpdateModel model);
-    Task OnStatePropertiesUpdated(IReadOnlyList<StatePropertyUpdateModel> models);
-}

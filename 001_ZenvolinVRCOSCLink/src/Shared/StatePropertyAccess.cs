@@ -24,5 +24,10 @@ public enum StatePropertyAccess
     /// <summary>
     /// Both the client and server can access and define the value.
     /// </summary>
-    ReadWrite = ReadOnly | WriteOnly
+    ReadWrite = ReadOnly | WriteOnly,
+
+    // The names the app and the library use.
+    None = NoValue,
+    Read = ReadOnly,
+    Write = WriteOnly,
 }

@@ -87,33 +87,6 @@ public static class StatePropertyExtensions
     /// <summary>
     /// Only spaces are replaced, e.g. "Hand Gesture" becomes "/avatar/parameters/Hand_Gesture".
     /// </summary>
-    public static string ParameterToAddress(string parameter) =>
+    public static string ParameterToAddress(this string parameter) =>
         "/avatar/parameters/" + parameter.Replace(" ", "_");
-}
-
-/// <summary>
-/// Access level indicator for state properties.
-/// </summary>
-[Flags]
-public enum StatePropertyAccess
-{
-    NoValue     = 0, // Self/others do not have 'Value'
-    ReadOnly    = 1, // Self/others have read access to 'Value'
-    WriteOnly   = 2, // Self/others have write access to 'Value'
-    ReadWrite   = ReadOnly | WriteOnly, // Self/others have both read and write access to 'Value'
-}
-
-/// <summary>
-/// State property updates can differ between cases.
-/// </summary>
-public enum StatePropertyUpdateType
-{
-    /// <summary>
-    /// The state property already exists, requires modification.
-    /// </summary>
-    Update,
-    /// <summary>
-    /// The state property does not exist, should be added.
-    /// </summary>
-    Add,
 }

@@ -23,4 +23,9 @@ public record StatePropertyModel : IStatePropertyValue
     /// contents.
     /// </summary>
     public required object[] Value { get; set; }
+
+    /// <summary>
+    /// The access value as the source reported it.
+    /// </summary>
+    public int RawAccess { get; set; }
 }

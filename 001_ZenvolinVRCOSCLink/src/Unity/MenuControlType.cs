@@ -14,4 +14,10 @@ public enum MenuControlType
     /// Explicit numbers keep each value fixed if members are reordered.
     /// </summary>
     Folder = 5,
+
+    // The names of the game's SDK, which the menu views use.
+    SubMenu = Folder,
+    RadialPuppet = Radial,
+    TwoAxisPuppet = TwoAxis,
+    FourAxisPuppet = FourAxis,
 }

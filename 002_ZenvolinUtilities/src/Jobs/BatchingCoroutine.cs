@@ -1,5 +1,3 @@
-using Zenvolin.Utilities.Extensions;
-
 namespace Zenvolin.Utilities.Jobs;
 
 /// <summary>

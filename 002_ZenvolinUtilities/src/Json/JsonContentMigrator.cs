@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
-using Zenvolin.Utilities.Extensions;
+using System.Reflection;
+using Zenvolin.Utilities.Formatting;
 using Zenvolin.Utilities.Json.Migrations;
 using Zenvolin.Utilities.Reflection;
 
