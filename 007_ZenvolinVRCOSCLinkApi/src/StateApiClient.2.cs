@@ -14,8 +14,7 @@ public class StateApiClient : BaseApiClient
     public async Task<StateModel?> GetStateAsync(string sessionId, CancellationToken cancellationToken = default)
     {
         var model = await Http.GetFromJsonAsync<StateModel>($"api/states/{sessionId}", cancellationToken);
-        // Properties need a separate deserialization step after the JSON is read.
-        model!.DeserializeProperties();
+        // StateModel turns the property values into CLR values itself when it is read.
         return model;
     }
 
