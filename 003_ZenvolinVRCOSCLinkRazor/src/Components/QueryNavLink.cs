@@ -13,14 +13,14 @@ namespace Zenvolin.VRC.OSCLink.Razor.Components;
 ///   <para>
 ///     A hyperlink component that applies custom CSS classes when it is matched by the current URI query parameter.
 ///   </para>
-///   Sets the <see cref="ActiveClass"/> CSS class if the <see cref="Name"/> query parameter is equal to <see cref="Set"/>.
+///   Sets the <see cref="ActiveClass"/> CSS class if the <see cref="Name"/> query parameter is equal to <see cref="Value"/>.
 /// </summary>
 public class QueryNavLink<T> : ComponentBase, IDisposable
 {
 	/// <summary>
 	///   Query parameter name hook.
 	///   <para>
-	///     Required if presence of <see cref="ValueExpression"/> is inconclusive.
+	///     Required if presence of <see cref="ParamExpression"/> is inconclusive.
 	///   </para>
 	/// </summary>
 	[Parameter]
@@ -46,18 +46,18 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 	///   The current value for this component (or existing value if the input/output callback variant is used) to compare to.
 	/// </summary>
 	[Parameter, EditorRequired]
-	public T? Value { get; set; }
+	public T? Param { get; set; }
 	/// <summary>
 	///   A callback that updates the bound value (or output value if the input/output parameter variant is used), if it is derived from the QueryParam.
 	/// </summary>
 	[Parameter, EditorRequired]
-	public EventCallback<T> ValueChanged { get; set; }
+	public EventCallback<T> ParamChanged { get; set; }
 
 	/// <summary>
-	///   An expression that identifies the value given to parameter <see cref="Value"/>.
+	///   An expression that identifies the value given to parameter <see cref="Param"/>.
 	/// </summary>
 	[Parameter, EditorRequired]
-	public Expression<Func<T?>> ValueExpression
+	public Expression<Func<T?>> ParamExpression
 	{
 		get => ic;
 		// Caches the field identifier so that Key can fall back to the bound member's name when
@@ -67,10 +67,10 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 
 	/// <summary>
 	///   The value to compare against.
-	///   If the value of <see cref="Value"/> is equal to this, the classes will be applied.
+	///   If the value of <see cref="Param"/> is equal to this, the classes will be applied.
 	/// </summary>
 	[Parameter, EditorRequired]
-	public T? Set { get; set; }
+	public T? Value { get; set; }
 
 	[Inject] private NavigationManager Nav { get; set; } = null!;
 
@@ -80,15 +80,15 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 	/// <summary>
 	/// An explicit Name takes precedence over the name taken from the bound expression.
 	/// </summary>
-	private string Key => Name ?? identifier.FieldName ?? throw new ArgumentException($"Either {nameof(Name)} or {nameof(ValueExpression)} must be set.");
+	private string Key => Name ?? identifier.FieldName ?? throw new ArgumentException($"Either {nameof(Name)} or {nameof(ParamExpression)} must be set.");
 
 	private string Uri
 	{
 		get
 		{
-			// The href is the current address with only this key set to Set, so other query values
+			// The href is the current address with only this key set to Value, so other query values
 			// are carried along.
-			return Nav.GetUriWithQueryParam(Key, Set);
+			return Nav.GetUriWithQueryParam(Key, Value);
 		}
 	}
 
@@ -97,9 +97,9 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 	/// <inheritdoc />
 	protected override void OnParametersSet()
 	{
-		// The active state compares the bound Value with Set, not with the address, so it follows
+		// The active state compares the bound Param with Value, not with the address, so it follows
 		// the binding rather than the URL.
-		var newActive = EqualityComparer<T>.Default.Equals(Value, Set);
+		var newActive = EqualityComparer<T>.Default.Equals(Param, Value);
 		if (newActive == active)
 			return;
 		active = newActive;

@@ -3,7 +3,7 @@ using Zenvolin.Utilities;
 
 namespace Zenvolin.VRC.OSCLink.Razor.Extensions;
 
-public static class AdditionalAttributesExtensions
+public static partial class AdditionalAttributesExtensions
 {
     /// <summary>
     /// Caller-supplied classes come first and the attribute "class" value is appended, e.g. "btn"
@@ -11,11 +11,11 @@ public static class AdditionalAttributesExtensions
     /// </summary>
     [return: NotNullIfNotNull(nameof(extraClasses))]
     public static string? GetCssClass(this IDictionary<string, object>? attrs, string? extraClasses)
-        => attrs is null ? extraClasses : Join(extraClasses, attrs.GetValueOrDefault("class")?.ToString(), " ");
+        => attrs is null ? extraClasses : Join(extraClasses, (attrs.TryGetValue("class", out var value) ? value : null)?.ToString(), " ");
 
     [return: NotNullIfNotNull(nameof(extraStyles))]
     public static string? GetCssStyle(this IDictionary<string, object>? attrs, string? extraStyles)
-        => attrs is null ? extraStyles : Join(extraStyles, attrs.GetValueOrDefault("style")?.ToString(), "; ");
+        => attrs is null ? extraStyles : Join(extraStyles, (attrs.TryGetValue("style", out var value) ? value : null)?.ToString(), "; ");
 
     /// <summary>
     /// Either side may be null and the other is returned unchanged; two empty strings still get the

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Zenvolin.VRC.OSCLink.Razor.Extensions;
 
-public static class AdditionalAttributesExtensions
+public static partial class AdditionalAttributesExtensions
 {
     /// <summary>
     /// Caller-supplied classes come first and the component's own class attribute last; empty
@@ -52,6 +52,6 @@ public static class AdditionalAttributesExtensions
         if (left is []) return right;
         if (right is null) return left.JoinNotEmpty(separator);
 
-        return StringJoinExtensions.JoinNotEmpty(separator, [..left, right]);
+        return StringExtensions.JoinNotEmpty(separator, [..left, right]);
     }
 }

@@ -39,7 +39,7 @@ public sealed class StateHubClient(
     public SessionModel? Session { get; private set; }
 
     public AsyncObservable<MenuDescriptor?> Menu { get; } =
-        new AsyncObservable<MenuDescriptor?>(initialValue: null);
+        new AsyncObservable<MenuDescriptor?>();
 
     public event Action<StateModel?>? StateUpdated;
     public event Action<StatePropertyUpdateModel, StatePropertyUpdateType>? StatePropertyUpdated;

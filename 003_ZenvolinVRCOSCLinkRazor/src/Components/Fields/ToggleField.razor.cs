@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Components;
+
 namespace Zenvolin.VRC.OSCLink.Razor.Components.Fields
 {
     public class ToggleField : FieldBase<bool>

@@ -14,15 +14,15 @@ using Zenvolin.VRC.OSCLink.Razor.Services.Js;
 namespace Zenvolin.VRC.OSCLink.Razor.Components.Lists;
 
 /// <summary>
-/// Renders a DropArea whose rows can be dragged to new positions. It raises Rearranged with the old
-/// and new index but never reorders DataSource itself.
+/// Renders a DropArea whose rows can be dragged to new positions. It raises Reordered with the old
+/// and new index but never reorders Items itself.
 /// </summary>
 public class DraggableList<T> : ComponentBase
 {
     [Inject] private JsHelpers Js { get; set; } = null!;
 
     [Parameter, EditorRequired]
-    public IEnumerable<T> DataSource { get; set; } = [];
+    public IEnumerable<T> Items { get; set; } = [];
 
     [Parameter] public string ListTags { get; set; } = "";
     [Parameter] public string ItemTags { get; set; } = "";
@@ -30,7 +30,7 @@ public class DraggableList<T> : ComponentBase
     [Parameter] public string ContainerElement { get; set; } = "div";
     [Parameter] public string RowElement { get; set; } = "div";
 
-    [Parameter] public EventCallback<ListReorderedEventArgs> Rearranged { get; set; }
+    [Parameter] public EventCallback<ListReorderedEventArgs> Reordered { get; set; }
     [Parameter] public RenderFragment<(int Index, T Value)> ChildContent { get; set; } = null!;
 
     [Parameter(CaptureUnmatchedValues = true)]
@@ -77,11 +77,11 @@ public class DraggableList<T> : ComponentBase
 
     protected override void OnParametersSet()
     {
-        // DataSource is materialised once per parameter set, so Count and the row indexes stay
+        // Items is materialised once per parameter set, so Count and the row indexes stay
         // consistent during a render. Non-collections are copied to an array.
-        data = DataSource is ICollection<T> coll
+        data = Items is ICollection<T> coll
             ? coll
-            : DataSource.ToArray();
+            : Items.ToArray();
 
         // The per-instance id comes first in both tag lists. This ties this list's rows and drop
         // area together, and DragOver ignores drags whose data lacks this id.
@@ -185,6 +185,6 @@ public class DraggableList<T> : ComponentBase
 
         dragAbove = -1;
 
-        await Rearranged.InvokeAsync(new ListReorderedEventArgs(index, value));
+        await Reordered.InvokeAsync(new ListReorderedEventArgs(index, value));
     }
 }

@@ -36,7 +36,7 @@ public static class MenuControlExtensions
         var tag = new StringBuilder();
         var plain = new StringBuilder();
 
-        var tags = new List<string>();
+        var tags = new List<(string tagStr, string extra)>();
 
         var builtTag = false;
         var tagEnd = false;
@@ -56,14 +56,23 @@ public static class MenuControlExtensions
                                 // pull out a matching opening tag here
                                 // these tags must be closed properly
                                 // assumption: if these tags are in use, that they're closed.
-                                var lastOpening = tags.FindLastIndex(x => x == parsed.Value.tagStr);
+                                var lastOpening = tags.FindLastIndex(x => x.tagStr == parsed.Value.tagStr);
                                 // Only the latest matching open tag is removed, so "<b><b>x</b>"
-                                // keeps one b to be closed later.
-                                if (lastOpening >= 0)
-                                    tags.RemoveAt(lastOpening);
+                                // keeps one b to be closed later. Tags opened after it are closed
+                                // and opened again, so the output stays nested.
+                                if (lastOpening >= 0) {
+                                    var reopen = tags[(lastOpening + 1)..];
+                                    for (var t = tags.Count - 1; t >= lastOpening; t--)
+                                        Append(tags[t].tagStr, null, true);
+                                    tags.RemoveRange(lastOpening, tags.Count - lastOpening);
+                                    foreach (var open in reopen) {
+                                        tags.Add(open);
+                                        Append(open.tagStr, open.extra);
+                                    }
+                                }
                             }
                             else {
-                                tags.Add(parsed.Value.tagStr);
+                                tags.Add(parsed.Value);
                                 // Closing tags from the input are never copied; all closes are
                                 // emitted later by AppendTagEnds, so output stays balanced.
                                 Append(parsed.Value.tagStr, parsed.Value.extra);
@@ -106,8 +115,8 @@ public static class MenuControlExtensions
         (string tagStr, string extra)? ParseTag(string tag)
         {
             // An empty tag such as "<>" yields no entries, so indexing the first part would throw.
-            var tSplit = tag.Split('=', StringSplitOptions.RemoveEmptyEntries);
-            var tagPart = tSplit[0];
+            var tSplit = tag.TrimStart('/').Split('=', StringSplitOptions.RemoveEmptyEntries);
+            var tagPart = tSplit.ElementAtOrDefault(0);
             var arg = tSplit.ElementAtOrDefault(1);
 
             if (tagPart == "b")
@@ -149,9 +158,9 @@ public static class MenuControlExtensions
 
         void AppendTagEnds()
         {
-            // Closes in insertion order, not reverse, so nested tags are closed in opening order.
-            foreach (var t in tags)
-                Append(t, null, true);
+            // Closes in reverse opening order, so nested tags are closed inside out.
+            foreach (var t in Enumerable.Reverse(tags))
+                Append(t.tagStr, null, true);
             tags.Clear();
         }
     }

@@ -38,7 +38,7 @@ public class MenuViewModel
         menuControlLookup =
             Root
             .Walk(GetMenu)
-            .Select(x => x.control)
+            .Select(x => x.Control)
             .OfType<IMenuFolderControl>()
             .Where(x => x.SubMenu != null)
             .ToDictionary(x => x.SubMenu!);

@@ -17,7 +17,7 @@ public static class BootstrapStyleExtensions
     {
         return style switch
         {
-            BootstrapStyle.Primary or BootstrapStyle.Danger => true,
+            BootstrapStyle.Primary or BootstrapStyle.Danger or BootstrapStyle.Dark => true,
             BootstrapStyle.Secondary or BootstrapStyle.Success or BootstrapStyle.Info => true,
             _ => false,
         };

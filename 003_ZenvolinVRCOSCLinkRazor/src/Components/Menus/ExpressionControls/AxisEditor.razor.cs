@@ -55,7 +55,8 @@ public partial class AxisEditor : ComponentBase
         size = new Vector2(box.Size.Width, box.Size.Height);
 
         if (firstRender){
-            currentCursor = ((Value * DeadZone * .5f) + new Vector2(.5f)) * 100;
+            // Value has up as positive, the cursor has page Y growing downward.
+            currentCursor = ((Value * new Vector2(1, -1) * DeadZone * .5f) + new Vector2(.5f)) * 100;
             StateHasChanged();
         }
     }

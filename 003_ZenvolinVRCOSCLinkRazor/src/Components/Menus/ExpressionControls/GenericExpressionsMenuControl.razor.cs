@@ -2,7 +2,6 @@ namespace Zenvolin.VRC.OSCLink.Razor.Components.Menus.ExpressionControls;
 
 using Microsoft.AspNetCore.Components;
 using Zenvolin.Utilities;
-using Zenvolin.VRC.OSCLink.Razor.Composition;
 using Zenvolin.VRC.OSCLink.Razor.Services;
 using Zenvolin.VRC.OSCLink.Shared;
 using Zenvolin.VRC.OSCLink.Unity;

@@ -1,0 +1,44 @@
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Zenvolin.DependencyInjection.Extensions;
+using Zenvolin.VRC.OSCLink.Razor.Extensions;
+using Zenvolin.VRC.OSCLink.Razor.Services;
+using Zenvolin.VRC.OSCLink.Shared;
+
+namespace Zenvolin.VRC.OSCLink.Tests.Razor;
+
+/// <summary>
+/// The library's services as the app registers them; the state server address has no server, so
+/// the hub client works offline (NullStateHub) with a session of its own.
+/// </summary>
+public abstract class RazorTestContext : BunitContext, IAsyncLifetime
+{
+    protected RazorTestContext()
+    {
+        var address = $"http://127.0.0.1:{TestNetwork.FreePort()}/";
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["Server:ServerAddress"] = address }).Build();
+        Services.AddLogging();
+        Services.AddRazorLibServices(config);
+        Services.RunServiceBuilders();
+        Services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(address) });
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>
+    /// The hub client only disposes asynchronously, so the services are disposed that way.
+    /// </summary>
+    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
+
+    protected async Task<StateHubClient> OfflineSessionAsync(params (string Parameter, string OscType, object Value)[] properties)
+    {
+        var client = Services.GetRequiredService<StateHubClient>();
+        await client.InitializeAsync();
+        await client.CreateSession();
+        foreach (var (parameter, type, value) in properties)
+            client.Session!.State.ApplyPropertyUpdate(new StatePropertyUpdateModel { Path = parameter.ParameterToAddress(), OscType = type, Value = [value] });
+        return client;
+    }
+}
