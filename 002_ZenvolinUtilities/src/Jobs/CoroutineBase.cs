@@ -13,6 +13,7 @@ public abstract class CoroutineBase<TState> : IAsyncDisposable
     private TaskCompletionSource? _idle;
     private bool _hasPending;
     private TState _pending = default!;
+    private bool _disposed;
 
     /// <summary>
     /// Guards the coroutine's state; derived classes take it to keep their own state in step.
@@ -105,6 +106,8 @@ public abstract class CoroutineBase<TState> : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        if (Interlocked.Exchange(ref _disposed, true))
+            return;
         await _cts.CancelAsync();
         try
         {

@@ -5,6 +5,7 @@ using Zenvolin.VRC.OSCLink.App.Data.Common;
 using Zenvolin.VRC.OSCLink.App.Data.Presets;
 using Zenvolin.VRC.OSCLink.Razor.Components.DragDrop;
 using Zenvolin.VRC.OSCLink.Razor.Extensions;
+using DropEventArgs = Zenvolin.VRC.OSCLink.Razor.Components.DragDrop.DropEventArgs;
 
 namespace Zenvolin.VRC.OSCLink.App.Components.Presets;
 

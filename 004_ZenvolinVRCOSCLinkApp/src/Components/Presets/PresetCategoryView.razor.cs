@@ -9,6 +9,7 @@ using Zenvolin.VRC.OSCLink.Razor.Components;
 using Zenvolin.VRC.OSCLink.Razor.Components.Popovers;
 using Zenvolin.VRC.OSCLink.Razor.Extensions;
 using Zenvolin.VRC.OSCLink.Razor.Services.Js;
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 
 namespace Zenvolin.VRC.OSCLink.App.Components.Presets;
 

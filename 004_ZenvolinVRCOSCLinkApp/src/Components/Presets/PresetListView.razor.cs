@@ -24,9 +24,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Zenvolin.VRC.OSCLink.App.Components.Presets.Settings;
-using Zenvolin.VRC.OSCLink.App.Services.Osc.Client.SendableTypes;
 using Zenvolin.VRC.OSCLink.Shared;
 using Toast = Zenvolin.VRC.OSCLink.Razor.Services.Js.Toast;
+using DropEventArgs = Zenvolin.VRC.OSCLink.Razor.Components.DragDrop.DropEventArgs;
 
 namespace Zenvolin.VRC.OSCLink.App.Components.Presets;
 

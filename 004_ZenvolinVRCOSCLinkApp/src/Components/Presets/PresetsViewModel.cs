@@ -1,6 +1,4 @@
 using CommunityToolkit.HighPerformance;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
 using Zenvolin.Utilities;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
@@ -11,7 +9,6 @@ using Zenvolin.VRC.OSCLink.App.Services.Osc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Zenvolin.VRC.OSCLink.App.Data;
-using Zenvolin.VRC.OSCLink.App.Data.Parameters;
 using Zenvolin.VRC.OSCLink.App.Services.Presets;
 using Zenvolin.VRC.OSCLink.App.Services.Settings;
 
@@ -311,7 +308,7 @@ public class PresetsViewModel(IDbContextFactory<AppDbContext> dbf, UserPrefs use
             category = await db.PresetCategories
                 .Include(x => x.Settings)
                 .FirstAsync(x => x.Id == category.CategoryId);
-            category.Category = parent;
+            parent.Category = category;
         }
         return results;
     }

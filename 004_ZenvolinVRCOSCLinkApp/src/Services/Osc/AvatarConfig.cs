@@ -72,3 +72,15 @@ public record AvatarConfigParameter
     [MemberNotNullWhen(true, nameof(Address), nameof(Type))]
     public bool IsValid => Input is not null || Output is not null;
 }
+
+/// <summary>
+/// One direction of an avatar parameter in the game's OSC config: its address and value type.
+/// </summary>
+public record AvatarConfigParameterAddress
+{
+    [JsonPropertyName("address")]
+    public required string Address { get; set; }
+
+    [JsonPropertyName("type")]
+    public required AvatarParameterType Type { get; set; }
+}

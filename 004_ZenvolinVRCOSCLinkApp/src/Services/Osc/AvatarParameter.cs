@@ -18,14 +18,3 @@ public readonly record struct AvatarParameter
     public required AvatarParameterType Type { get; init; }
     public required object? Value { get; init; }
 }
-
-/// <summary>
-/// Serialized as the member name, so renaming a member changes the stored and exchanged form.
-/// </summary>
-[JsonConverter(typeof(JsonStringEnumConverter<AvatarParameterType>))]
-public enum AvatarParameterType
-{
-    Bool,
-    Int,
-    Float
-}

@@ -148,7 +148,7 @@ public sealed class OscDiscoveryService : IDisposable
             VrchatOsc.Value = service;
 
             // Override discovered OSCQ if the name differs (VRChat changed OSCQ service name?)
-            if (VrchatOscQuery.IsCompleted && VrchatOscQuery.Value.name != service.name)
+            if (VrchatOscQuery.IsCompleted && VrchatOscQuery.Value?.name != service.name)
             {
                 // Looks for an OSCQuery service with the same name as this OSC service.
                 if (_service?

@@ -91,7 +91,7 @@ public class OscSendService(
                 await Task.Delay(100, cts.Token);
 
             // Serialize
-            using Stream s = buffer.AsStream();
+            using Stream s = buffer.Memory.AsStream();
             message.Serialze(s);
 
             // Only the bytes written are sent; the stream position after serializing is the

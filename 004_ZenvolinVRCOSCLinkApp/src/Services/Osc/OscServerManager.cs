@@ -27,8 +27,16 @@ public class OscServerManager(IServiceScopeFactory scopeFactory)
         // discovery services.
         this.Server = this.scope.Value.ServiceProvider.GetRequiredService<OscServer>();
 
-        // Start the server
-        await this.Server.StartAsync();
+        // Start the server; one that fails to start is stopped again
+        try
+        {
+            await this.Server.StartAsync();
+        }
+        catch
+        {
+            await this.StopAsync();
+            throw;
+        }
 
         // Toggle event
         this.Toggled?.Invoke();

@@ -402,6 +402,8 @@ public class StateSyncService : IAsyncDisposable
         // "...\AppData\Roaming/../LocalLow/VRChat/VRChat/OSC" becomes
         // "...\AppData\LocalLow\VRChat\VRChat\OSC". A missing folder makes GetFiles throw.
         var fullPath = Path.GetFullPath(Environment.ExpandEnvironmentVariables(@"%AppData%/../LocalLow/VRChat/VRChat/OSC"));
+        if (!Directory.Exists(fullPath))
+            return null;
         // All subfolders are searched, and the first file found wins if several share the id.
         var configPath = Directory.GetFiles(fullPath, $"{avatarId}.json", SearchOption.AllDirectories).FirstOrDefault();
 

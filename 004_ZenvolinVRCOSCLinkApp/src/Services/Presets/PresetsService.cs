@@ -70,7 +70,7 @@ public class PresetsService
     public async Task SavePresetsAsync(string avatarId, IEnumerable<Preset> presets)
     {
         await using var db = await _dbFactory.CreateDbContextAsync();
-        var               avatar = new Avatar(avatarId);
+        var               avatar = await db.Avatars.FindAsync(avatarId) ?? db.Avatars.Add(new Avatar(avatarId)).Entity;
 
         // Max of the existing orders, or 0 when the avatar has no presets yet. Presets with Order
         // 0 are numbered after it, so with existing orders 1, 2, 5 two new presets get 6 and 7.

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Zenvolin.DependencyInjection.Extensions.Attributes;
+using Zenvolin.Utilities;
 using Zenvolin.Utilities.Formatting;
 using Zenvolin.Utilities.IO;
 using Zenvolin.VRC.OSCLink.Api;

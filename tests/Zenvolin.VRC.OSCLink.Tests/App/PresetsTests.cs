@@ -1,0 +1,109 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Zenvolin.VRC.OSCLink.App.Components.Presets;
+using Zenvolin.VRC.OSCLink.App.Data;
+using Zenvolin.VRC.OSCLink.App.Data.Common;
+using Zenvolin.VRC.OSCLink.App.Data.Presets;
+using Zenvolin.VRC.OSCLink.App.Services.Presets;
+using Zenvolin.VRC.OSCLink.Razor.Services;
+using Zenvolin.VRC.OSCLink.Shared;
+
+namespace Zenvolin.VRC.OSCLink.Tests.App;
+
+public class PresetsTests : AppTestContext
+{
+    private PresetsService Presets => Services.GetRequiredService<PresetsService>();
+
+    private async Task<StateHubClient> SessionAsync(params (string Parameter, string OscType, object Value)[] properties)
+    {
+        var client = Services.GetRequiredService<StateHubClient>();
+        await client.InitializeAsync();
+        await client.CreateSession();
+        foreach (var (parameter, type, value) in properties)
+            client.Session!.State.ApplyPropertyUpdate(new StatePropertyUpdateModel { Path = parameter.ParameterToAddress(), OscType = type, Value = [value] });
+        return client;
+    }
+
+    private static object? Value(StateHubClient client, string parameter) => client.Session!.State.Properties[parameter.ParameterToAddress()].Value[0];
+
+    [Fact]
+    public async Task RecordAndApply_LeaveBlacklistedParametersOut()
+    {
+        var client = await SessionAsync(("Hat", "T", true), ("Size", "f", 0.5f), ("Go/Loco", "f", 1f), ("_Secret", "i", 2));
+        await Presets.SaveSettingsAsync(new PresetSettings { Blacklist = [new() { Type = PresetBlacklistItemType.Parameter, Expression = "_*" }] });
+        var preset = new Preset { Name = "Party", Avatar = new Avatar("avtr_x") };
+
+        await Presets.RecordStateAsync(preset, client);
+        Assert.Equal([("Hat", 1f), ("Size", 0.5f)], preset.Parameters.Select(x => (x.Name, x.Value)).Order());
+
+        foreach (var (parameter, type, value) in new (string, string, object)[] { ("Hat", "T", false), ("Size", "f", 0f), ("_Secret", "i", 0) })
+            client.Session!.State.ApplyPropertyUpdate(new StatePropertyUpdateModel { Path = parameter.ParameterToAddress(), OscType = type, Value = [value] });
+        preset.Parameters.Add(new PresetParameter { Name = "_Secret", Value = 5 });
+        await Presets.ApplyPresetAsync(preset, client);
+
+        Assert.Equal(true, Value(client, "Hat"));
+        Assert.Equal(0.5f, Value(client, "Size"));
+        Assert.Equal(0, Value(client, "_Secret"));
+    }
+
+    [Fact]
+    public void ShareData_RoundTripsPresets()
+    {
+        var presets = new[]
+        {
+            new Preset { Name = "A", Avatar = new Avatar("avtr_x"), Parameters = [new() { Name = "Hat", Value = 1, Menus = [new() { Path = ["Outfit", "Hat"] }] }] },
+            new Preset { Name = "B", Avatar = new Avatar("avtr_x") },
+        };
+        var data = new PresetShareData(presets);
+
+        var json = data.Serialize();
+        var read = PresetShareData.Deserialize(json).GetPresets().ToList();
+
+        Assert.Contains("\"presets\"", json);
+        Assert.Equal(["A", "B"], read.Select(x => x.Name));
+        Assert.Equal(presets[0].Parameters[0].Menus[0].Path, read[0].Parameters[0].Menus[0].Path);
+        Assert.Equal("Presets \"A\" and \"B\"", data.GetToastName());
+        Assert.Throws<NotSupportedException>(() => PresetShareData.Deserialize("""{"Type":"other","Version":1,"Content":{}}"""));
+    }
+
+    [Fact]
+    public async Task Import_ForAnAvatarWithNothingSaved_StoresThePresets_WhichCanBeRenamed()
+    {
+        var data = PresetShareData.Deserialize(new PresetShareData([new Preset { Name = "A", Avatar = null! }, new Preset { Name = "B", Avatar = null! }]).Serialize());
+
+        await Presets.SavePresetsAsync("avtr_new", data.GetPresets());
+
+        var model = PresetsViewModel.Create(Services);
+        await model.SetAvatarAsync("avtr_new");
+        await model.NavigateAsync(null);
+        Assert.Equal(["A", "B"], model.Presets.Select(x => x.Name));
+
+        var renamed = model.Presets[0];
+        renamed.Name = "A2";
+        await model.SaveAsync(renamed);
+        await model.ReloadAsync();
+        Assert.Equal(["A2", "B"], model.Presets.Select(x => x.Name));
+    }
+
+    [Fact]
+    public async Task SavingANestedFolderSettings_KeepsTheFolderTree()
+    {
+        var model = PresetsViewModel.Create(Services);
+        await model.SetAvatarAsync("avtr_tree");
+        await model.NavigateAsync(null);
+        var outer = await model.CreateCategoryAsync();
+        await model.NavigateAsync(outer.Id);
+        var inner = await model.CreateCategoryAsync();
+        await model.NavigateAsync(inner.Id);
+
+        var settings = model.Settings[^1];
+        settings.Blacklist.Add(new() { Type = PresetBlacklistItemType.Menu, Expression = "Body/*" });
+        await Presets.SaveSettingsAsync(settings);
+
+        await model.NavigateAsync(null);
+        Assert.Equal([outer.Id], model.Categories.Select(x => x.Id));
+        await model.NavigateAsync(inner.Id);
+        Assert.Equal([outer.Id, inner.Id], model.Crumbs.Select(x => x.Id));
+        Assert.Equal("Body/*", model.Settings[^1].Blacklist.Single().Expression);
+    }
+}
