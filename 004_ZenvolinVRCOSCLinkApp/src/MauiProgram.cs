@@ -28,7 +28,11 @@ public static class MauiProgram
         builder.Configuration.AddEnvironmentVariables("OSCLINK_");
 
         builder.Services.AddMauiBlazorWebView();
-        builder.Services.AddRazorLibServices(builder.Configuration, c => c.UseSectionRenderer<AppOutlets>());
+        builder.Services.AddRazorLibServices(builder.Configuration, c =>
+        {
+            c.ShowTopRow = true;
+            c.UseSectionRenderer<AppOutlets>();
+        });
         builder.Services.RunServiceBuilders();
         builder.Services.AddFactory<AppHttpClientFactory>(ServiceLifetime.Scoped);
         builder.Services.Configure<OscConfiguration>(builder.Configuration.GetSection("Osc"));

@@ -6,7 +6,7 @@ using Microsoft.Maui.Controls;
 
 namespace Microsoft.AspNetCore.Components.WebView.Maui;
 
-public class BlazorWebView : View
+public partial class BlazorWebView : View
 {
     /// <summary>
     /// The host page, relative to the app's folder, e.g. <c>wwwroot/index.html</c>.
@@ -43,19 +43,21 @@ public sealed class BlazorWebViewServices(IServiceCollection services)
     /// <summary>
     /// Adds the app's services to the services of the web host that renders the components, as
     /// the webview shares them: the app's singletons are the same instances, scoped services live
-    /// per browser tab.
+    /// per browser tab. MAUI's platform services and the hosting services stay the web host's.
     /// </summary>
     public static void AddTo(IServiceCollection target, IServiceProvider app)
     {
-        var services = app.GetRequiredService<BlazorWebViewServices>().Services;
+        string[] hostNamespaces = ["Microsoft.Maui", "Microsoft.Extensions.Hosting", "Microsoft.Extensions.Diagnostics"];
+        var services = app.GetRequiredService<BlazorWebViewServices>().Services
+            .Where(x => !hostNamespaces.Any(x.ServiceType.Namespace!.StartsWith));
         foreach (var group in services.GroupBy(x => (x.ServiceType, x.ServiceKey)))
         {
             foreach (var (descriptor, index) in group.Select((x, i) => (x, i)))
             {
                 if (descriptor is { Lifetime: ServiceLifetime.Singleton, ServiceType.IsGenericTypeDefinition: false, IsKeyedService: false })
                 {
-                    var type = descriptor.ServiceType;
-                    target.Add(ServiceDescriptor.Singleton(type, _ => app.GetServices(type).ElementAt(index)!));
+                    // Added as instances, so the web host does not dispose the app's singletons.
+                    target.Add(ServiceDescriptor.Singleton(descriptor.ServiceType, app.GetServices(descriptor.ServiceType).ElementAt(index)!));
                 }
                 else
                 {

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 using Zenvolin.VRC.OSCLink.App;
-using Zenvolin.VRC.OSCLink.App.Common;
 
 namespace Zenvolin.VRC.OSCLink.Tests.App;
 
@@ -13,7 +12,8 @@ public class AppCollection;
 /// <summary>
 /// The app as MauiProgram builds it, with its own database, ports on 127.0.0.1 and OSCQuery off;
 /// components get its services as the BlazorWebView hands them on. The state server address has no
-/// server unless a test passes one.
+/// server unless a test passes one. The app's startup services (the database migration) have run,
+/// as Routes runs them.
 /// </summary>
 [Collection("App")]
 public abstract class AppTestContext : BunitContext, IAsyncLifetime
@@ -33,9 +33,8 @@ public abstract class AppTestContext : BunitContext, IAsyncLifetime
         BlazorWebViewServices.AddTo(Services, App.Services);
         JSInterop.Mode = JSRuntimeMode.Loose;
 
-        using var scope = App.Services.CreateScope();
-        foreach (var startup in scope.ServiceProvider.GetServices<IStartupService>())
-            startup.Run();
+        var startup = App.Services.GetRequiredService(typeof(MauiProgram).Assembly.GetType("Zenvolin.VRC.OSCLink.App.Services.StartupServiceRunner")!);
+        ((Task)startup.GetType().GetMethod("RunAsync")!.Invoke(startup, [])!).GetAwaiter().GetResult();
     }
 
     public Task InitializeAsync() => Task.CompletedTask;

@@ -160,8 +160,17 @@ public class AutoUpdater : IDisposable
         log.LogDebug("Checking for updates...");
 
         using var scope = scopeFactory.CreateScope();
-        info = await scope.ServiceProvider.GetRequiredService<DownloadsApiClient>()
-            .GetWindowsInfoAsync(ct);
+        try
+        {
+            info = await scope.ServiceProvider.GetRequiredService<DownloadsApiClient>()
+                .GetWindowsInfoAsync(ct);
+        }
+        catch (HttpRequestException e)
+        {
+            // Without the web service there is no update to offer; the app goes on.
+            log.LogWarning("Could not check for updates: {message}", e.Message);
+            return;
+        }
 
         if (UpdateAvailable == true)
             log.LogInformation(
