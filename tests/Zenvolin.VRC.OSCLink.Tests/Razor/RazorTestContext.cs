@@ -16,13 +16,20 @@ public abstract class RazorTestContext : BunitContext, IAsyncLifetime
 {
     protected RazorTestContext()
     {
-        var address = $"http://127.0.0.1:{TestNetwork.FreePort()}/";
-        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["Server:ServerAddress"] = address }).Build();
-        Services.AddLogging();
-        Services.AddRazorLibServices(config);
-        Services.RunServiceBuilders();
-        Services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(address) });
+        AddLibraryServices(Services, $"http://127.0.0.1:{TestNetwork.FreePort()}/");
         JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    /// <summary>
+    /// The library's services, with the state server at <paramref name="address"/>.
+    /// </summary>
+    public static IServiceCollection AddLibraryServices(IServiceCollection services, string address)
+    {
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["Server:ServerAddress"] = address }).Build();
+        services.AddLogging();
+        services.AddRazorLibServices(config);
+        services.RunServiceBuilders();
+        return services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(address) });
     }
 
     public Task InitializeAsync() => Task.CompletedTask;
