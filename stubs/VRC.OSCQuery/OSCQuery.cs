@@ -183,7 +183,8 @@ public sealed class MeaModDiscovery : IDisposable
                 _known.Remove(gone);
         }
 
-        foreach (var profile in added)
+        // OSC services first: a service's OSCQuery profile is paired with its OSC profile.
+        foreach (var profile in added.OrderBy(x => x.serviceType != OSCQueryServiceProfile.ServiceType.OSC))
         {
             if (profile.serviceType == OSCQueryServiceProfile.ServiceType.OSC)
                 OnOscServiceAdded?.Invoke(profile);
@@ -281,6 +282,15 @@ public class OSCQueryService : IDisposable
             node.Value = initialValue ?? [];
         }
         return true;
+    }
+
+    public void RemoveEndpoint(string path)
+    {
+        lock (_root)
+        {
+            var separator = path.LastIndexOf('/');
+            _root.GetNodeWithPath(path[..separator])?.Contents?.Remove(path[(separator + 1)..]);
+        }
     }
 
     public void SetValue(string path, object[] value)

@@ -11,7 +11,7 @@ namespace Zenvolin.VRC.OSCLink.Tests.Outside;
 /// The state server stand-in, running in the test on 127.0.0.1, and hub clients of the Razor
 /// library connected to it.
 /// </summary>
-public sealed class StateServerHost : IAsyncDisposable
+public sealed class StateServerHost : IAsyncDisposable, IAsyncLifetime
 {
     private readonly WebApplicationFactory<Program> _factory;
     private readonly List<AsyncServiceScope> _scopes = [];
@@ -37,6 +37,10 @@ public sealed class StateServerHost : IAsyncDisposable
         await client.InitializeAsync();
         return client;
     }
+
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+
+    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
 
     public async ValueTask DisposeAsync()
     {

@@ -12,6 +12,7 @@ public sealed class AppLogService : ILoggerProvider
 {
     private readonly List<AppLogEntry> _entries = [];
     private readonly StreamWriter _file;
+    private bool _disposed;
 
     public AppLogService()
     {
@@ -42,7 +43,8 @@ public sealed class AppLogService : ILoggerProvider
         lock (_entries)
         {
             _entries.Add(entry);
-            _file.WriteLine(entry);
+            if (!_disposed)
+                _file.WriteLine(entry);
         }
         Added?.Invoke(entry);
     }
@@ -59,7 +61,17 @@ public sealed class AppLogService : ILoggerProvider
 
     public ILogger CreateLogger(string categoryName) => new Logger(this, categoryName);
 
-    public void Dispose() => _file.Dispose();
+    /// <summary>
+    /// Closes the file; what is logged afterwards is only kept.
+    /// </summary>
+    public void Dispose()
+    {
+        lock (_entries)
+        {
+            _disposed = true;
+            _file.Dispose();
+        }
+    }
 
     private sealed class Logger(AppLogService service, string category) : ILogger
     {
