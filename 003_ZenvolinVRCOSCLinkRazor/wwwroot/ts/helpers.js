@@ -45,11 +45,22 @@ export function enableTooltips(elements) {
     for (const element of elements) bootstrap.Tooltip.getOrCreateInstance(element);
 }
 
+// Bootstrap closes by itself only the dropdowns toggled through data-bs-toggle; a dropdown opened
+// here closes on the next click outside its toggle (an item's click included).
 export function dropdown(element, action, placement, autoClose) {
     const options = {};
     if (placement) options.popperConfig = { placement };
     if (autoClose) options.autoClose = autoClose;
-    bootstrap.Dropdown.getOrCreateInstance(element, options)[action]();
+    const instance = bootstrap.Dropdown.getOrCreateInstance(element, options);
+    instance[action]();
+    if (element.getAttribute('aria-expanded') !== 'true') return;
+    const close = e => {
+        if (element.contains(e.target)) return;
+        document.removeEventListener('click', close, true);
+        instance.hide();
+    };
+    element.addEventListener('hidden.bs.dropdown', () => document.removeEventListener('click', close, true), { once: true });
+    setTimeout(() => document.addEventListener('click', close, true));
 }
 
 // Shows a Bootstrap toast in the layout's toast container; it is removed once hidden. A null or
