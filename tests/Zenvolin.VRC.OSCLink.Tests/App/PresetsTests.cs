@@ -7,6 +7,7 @@ using Zenvolin.VRC.OSCLink.App.Data.Presets;
 using Zenvolin.VRC.OSCLink.App.Services.Presets;
 using Zenvolin.VRC.OSCLink.Razor.Services;
 using Zenvolin.VRC.OSCLink.Shared;
+using Zenvolin.VRC.OSCLink.Tests.Razor;
 
 namespace Zenvolin.VRC.OSCLink.Tests.App;
 
@@ -14,15 +15,8 @@ public class PresetsTests : AppTestContext
 {
     private PresetsService Presets => Services.GetRequiredService<PresetsService>();
 
-    private async Task<StateHubClient> SessionAsync(params (string Parameter, string OscType, object Value)[] properties)
-    {
-        var client = Services.GetRequiredService<StateHubClient>();
-        await client.InitializeAsync();
-        await client.CreateSession();
-        foreach (var (parameter, type, value) in properties)
-            client.Session!.State.ApplyPropertyUpdate(new StatePropertyUpdateModel { Path = parameter.ParameterToAddress(), OscType = type, Value = [value] });
-        return client;
-    }
+    private Task<StateHubClient> SessionAsync(params (string Parameter, string OscType, object Value)[] properties)
+        => RazorTestContext.OfflineSessionAsync(Services, properties);
 
     private static object? Value(StateHubClient client, string parameter) => client.Session!.State.Properties[parameter.ParameterToAddress()].Value[0];
 

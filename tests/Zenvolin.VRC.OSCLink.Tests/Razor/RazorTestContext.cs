@@ -39,9 +39,15 @@ public abstract class RazorTestContext : BunitContext, IAsyncLifetime
     /// </summary>
     Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
 
-    protected async Task<StateHubClient> OfflineSessionAsync(params (string Parameter, string OscType, object Value)[] properties)
+    protected Task<StateHubClient> OfflineSessionAsync(params (string Parameter, string OscType, object Value)[] properties)
+        => OfflineSessionAsync(Services, properties);
+
+    /// <summary>
+    /// The hub client of the services, owning a session of its own, with the given properties.
+    /// </summary>
+    public static async Task<StateHubClient> OfflineSessionAsync(IServiceProvider services, params (string Parameter, string OscType, object Value)[] properties)
     {
-        var client = Services.GetRequiredService<StateHubClient>();
+        var client = services.GetRequiredService<StateHubClient>();
         await client.InitializeAsync();
         await client.CreateSession();
         foreach (var (parameter, type, value) in properties)
