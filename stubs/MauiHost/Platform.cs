@@ -63,6 +63,14 @@ internal class HostElementHandler<T>() : ElementHandler<T, object>(new PropertyM
 }
 
 /// <summary>
+/// A view's handler without a platform view: it gives the view its MauiContext.
+/// </summary>
+internal sealed class HostViewHandler() : ViewHandler<IView, object>(new PropertyMapper<IView>())
+{
+    protected override object CreatePlatformView() => new();
+}
+
+/// <summary>
 /// The application's handler; Quit ends the program.
 /// </summary>
 internal sealed class HostApplicationHandler : ElementHandler<IApplication, object>

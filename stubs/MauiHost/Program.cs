@@ -29,6 +29,20 @@ var windowHandler = new HostElementHandler<IWindow>();
 windowHandler.SetMauiContext(windowContext);
 window.Handler = windowHandler;
 
+// The status badge in the title bar gets a handler too, so it finds its services; its status is
+// printed, as nothing here draws it.
+if (window.TitleBar is TitleBar { TrailingContent: View badge })
+{
+    var badgeHandler = new HostViewHandler();
+    badgeHandler.SetMauiContext(windowContext);
+    badge.Handler = badgeHandler;
+    badge.FindByName<Label>("StatusLabel").PropertyChanged += (sender, e) =>
+    {
+        if (e.PropertyName == nameof(Label.Text))
+            Console.WriteLine($"Status badge: {((Label)sender!).Text}");
+    };
+}
+
 var webView = (BlazorWebView)((ContentPage)window.Page!).Content;
 var address = await webView.StartAsync(windowContext.Services);
 Console.WriteLine($"OSCLink is served at {address}");
