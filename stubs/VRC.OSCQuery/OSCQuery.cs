@@ -264,13 +264,12 @@ public class OSCQueryService : IDisposable
     /// <summary>
     /// Adds a node of the type of <typeparamref name="T"/> to the tree.
     /// </summary>
-    public bool AddEndpoint<T>(string path, Attributes.AccessValues access, object[]? initialValue = null, string description = "")
+    public bool AddEndpoint<T>(string path, Attributes.AccessValues access, object[]? initialValue = null)
     {
         lock (_root)
         {
             var node = _root.AddNode(path);
             node.Access = access;
-            node.Description = description;
             node.OscType = Type.GetTypeCode(typeof(T)) switch
             {
                 TypeCode.Boolean => "T",
@@ -327,12 +326,7 @@ public class OSCQueryService : IDisposable
             string json;
             lock (_root)
             {
-                json = context.Request.Url?.Query.Contains("HOST_INFO") == true
-                    ? JsonSerializer.Serialize(new Dictionary<string, object>
-                    {
-                        ["NAME"] = ServerName, ["OSC_IP"] = OscIP.ToString(), ["OSC_PORT"] = OscPort, ["OSC_TRANSPORT"] = "UDP",
-                    })
-                    : _root.GetNodeWithPath(context.Request.Url?.AbsolutePath ?? "/") is { } node ? JsonSerializer.Serialize(node) : "";
+                json = _root.GetNodeWithPath(context.Request.Url?.AbsolutePath ?? "/") is { } node ? JsonSerializer.Serialize(node) : "";
             }
             context.Response.StatusCode = json.Length == 0 ? 404 : 200;
             context.Response.ContentType = "application/json";
