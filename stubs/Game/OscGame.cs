@@ -35,6 +35,15 @@ public sealed class OscGame(GameSettings settings) : IDisposable
     private readonly IPAddress _host = IPAddress.Parse(settings.Host);
     private readonly UdpClient _socket = new(new IPEndPoint(IPAddress.Parse(settings.Host), settings.ReceivePort));
     private readonly Dictionary<string, object> _values = [];
+
+    /// <summary>
+    /// The game's input addresses: the voice toggle and the movement and look axes.
+    /// </summary>
+    private readonly Dictionary<string, object> _inputs = new()
+    {
+        ["/input/Voice"] = 0, ["/input/Horizontal"] = 0f, ["/input/Vertical"] = 0f,
+        ["/input/LookHorizontal"] = 0f, ["/input/LookVertical"] = 0f,
+    };
     private readonly Lock _syncRoot = new();
     private OSCQueryService? _oscQuery;
     private string? _avatar;
@@ -58,6 +67,13 @@ public sealed class OscGame(GameSettings settings) : IDisposable
             .StartHttpServer()
             .Build();
         _oscQuery.AddEndpoint<string>("/avatar/change", Attributes.AccessValues.ReadWrite, [""]);
+        foreach (var (path, value) in _inputs)
+        {
+            if (value is int)
+                _oscQuery.AddEndpoint<int>(path, Attributes.AccessValues.WriteOnly, [value]);
+            else
+                _oscQuery.AddEndpoint<float>(path, Attributes.AccessValues.WriteOnly, [value]);
+        }
         _oscQuery.OnOscServiceAdded += x =>
         {
             if (x.name != settings.ServiceName)
@@ -95,17 +111,19 @@ public sealed class OscGame(GameSettings settings) : IDisposable
 
             foreach (var message in OscMessage.Parse(packet.Buffer))
             {
-                var name = message.Address.StartsWith("/avatar/parameters/") ? message.Address["/avatar/parameters/".Length..] : null;
+                var (values, name) = message.Address.StartsWith("/avatar/parameters/")
+                    ? (_values, message.Address["/avatar/parameters/".Length..])
+                    : (_inputs, message.Address);
                 lock (_syncRoot)
                 {
-                    if (name is null || !_values.TryGetValue(name, out var old) || message.Arguments.FirstOrDefault() is not { } value)
+                    if (!values.TryGetValue(name, out var old) || message.Arguments.FirstOrDefault() is not { } value)
                     {
                         Console.WriteLine($"Game: ignored {message.Address} {string.Join(" ", message.Arguments)}");
                         continue;
                     }
-                    _values[name] = Convert.ChangeType(value, old.GetType(), CultureInfo.InvariantCulture);
-                    _oscQuery!.SetValue(message.Address, [_values[name]]);
-                    Console.WriteLine($"Game: received {message.Address} {_values[name]}");
+                    values[name] = Convert.ChangeType(value, old.GetType(), CultureInfo.InvariantCulture);
+                    _oscQuery!.SetValue(message.Address, [values[name]]);
+                    Console.WriteLine($"Game: received {message.Address} {values[name]}");
                 }
             }
         }
