@@ -9,6 +9,8 @@ using Microsoft.Maui.Handlers;
 using Zenvolin.VRC.OSCLink.App;
 using MauiHost;
 
+// "Open latest.log" starts Windows' explorer: the stand-in beside this program is found first.
+Environment.SetEnvironmentVariable("PATH", AppContext.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 DispatcherProvider.SetCurrent(new HostDispatcherProvider());
 SetDefault(typeof(Clipboard), new ConsoleClipboard());
 SetDefault(typeof(FilePicker), new SettingFilePicker());
@@ -29,18 +31,36 @@ var windowHandler = new HostElementHandler<IWindow>();
 windowHandler.SetMauiContext(windowContext);
 window.Handler = windowHandler;
 
-// The status badge in the title bar gets a handler too, so it finds its services; its status is
-// printed, as nothing here draws it.
+// The status badge in the title bar gets a handler too, so it finds its services; its text is
+// printed, as nothing here draws it, and a line "tap" typed here taps it, as a click does.
 if (window.TitleBar is TitleBar { TrailingContent: View badge })
 {
     var badgeHandler = new HostViewHandler();
     badgeHandler.SetMauiContext(windowContext);
     badge.Handler = badgeHandler;
-    badge.FindByName<Label>("StatusLabel").PropertyChanged += (sender, e) =>
+    var labels = new[] { "StatusLabel", "OutboundLabel", "InboundLabel" }.Select(badge.FindByName<Label>).ToArray();
+    var shown = "";
+    foreach (var label in labels)
     {
-        if (e.PropertyName == nameof(Label.Text))
-            Console.WriteLine($"Status badge: {((Label)sender!).Text}");
-    };
+        label.PropertyChanged += async (_, _) =>
+        {
+            // The badge sets its labels one after another; the whole text is read once it is done.
+            await Task.Delay(50);
+            var text = labels[1].IsVisible ? $"{labels[0].Text} {labels[1].Text} ⇄ {labels[2].Text}" : labels[0].Text;
+            if (Interlocked.Exchange(ref shown, text) != text)
+                Console.WriteLine($"Status badge: {text}");
+        };
+    }
+    var border = badge.FindByName<Border>("StatusBadge");
+    var tap = border.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+    _ = Task.Run(() =>
+    {
+        while (Console.ReadLine() is { } line)
+        {
+            if (line.Trim() == "tap")
+                tap.GetType().GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(tap, [border, null]);
+        }
+    });
 }
 
 var webView = (BlazorWebView)((ContentPage)window.Page!).Content;

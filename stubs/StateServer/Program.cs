@@ -14,6 +14,9 @@ builder.Services.AddSingleton<Sessions>();
 builder.Services.AddSingleton<StateHub.Notifier>();
 var app = builder.Build();
 
+// The session link the app copies opens the web clients' page: here the app's Connect page, and the
+// browser keeps the link's #<session id> across the redirect.
+app.MapGet("/", () => Results.Redirect(app.Configuration["StateServer:ClientPage"] ?? "http://127.0.0.1:5190/"));
 app.MapHub<StateHub>("/api/states/hub", options => options.AllowStatefulReconnects = true);
 
 app.MapGet("/api/states/{id}", (string id, Sessions sessions)
