@@ -1,6 +1,9 @@
+using Microsoft.AspNetCore.Components;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Bunit;
 using Zenvolin.VRC.OSCLink.App.Components.Presets;
+using Zenvolin.VRC.OSCLink.App.Components.Presets.Settings;
 using Zenvolin.VRC.OSCLink.App.Data;
 using Zenvolin.VRC.OSCLink.App.Data.Common;
 using Zenvolin.VRC.OSCLink.App.Data.Presets;
@@ -99,5 +102,26 @@ public class PresetsTests : AppTestContext
         await model.NavigateAsync(inner.Id);
         Assert.Equal([outer.Id, inner.Id], model.Crumbs.Select(x => x.Id));
         Assert.Equal("Body/*", model.Settings[^1].Blacklist.Single().Expression);
+    }
+
+    [Fact]
+    public async Task SettingsModal_FirstEditOfANewEntry_StaysOnThatEntry()
+    {
+        var model = PresetsViewModel.Create(Services);
+        await model.SetAvatarAsync("avtr_fresh");
+        await model.NavigateAsync(null);
+        var view = Render<PresetSettingsView>(p => p.Add(x => x.Model, model));
+
+        view.Find("button.btn-sm").Click();
+        view.Find("button.btn-primary").Click();
+        view.Find("select[name=blacklist-item-type]").Change("Parameter");
+        view.Find("input[name=blacklist-item-expression]").Change("_*");
+
+        Assert.Equal("Global settings: Blacklist", view.Find(".modal-title").TextContent);
+        Assert.Empty(view.FindAll("h5"));
+        await model.ReloadAsync();
+        var rule = model.Settings[0].Blacklist.Single();
+        Assert.Equal((PresetBlacklistItemType.Parameter, "_*"), (rule.Type, rule.Expression));
+        Assert.EndsWith($"?settingsId={model.Settings[0].Id}", Services.GetRequiredService<NavigationManager>().Uri);
     }
 }

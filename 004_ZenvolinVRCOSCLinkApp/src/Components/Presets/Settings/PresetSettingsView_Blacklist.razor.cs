@@ -57,7 +57,10 @@ public partial class PresetSettingsView_Blacklist : ComponentBase
     }
     private async Task SaveSettings()
     {
-        await Service.SaveSettingsAsync(Settings);
+        // Storing a new entry gives it an Id; handing it back keeps the modal on it.
+        var settings = Settings;
+        await Service.SaveSettingsAsync(settings);
+        Settings = settings;
     }
     private async Task OnNewRule()
     {
