@@ -148,6 +148,7 @@ public class PathFilter(string pattern)
         if (tokens.Length == 0)
             return true;
 
+        var name = path;
         // Check if the url contains the tokens, in the order they were found in the original pattern
         foreach (var part in tokens)
         {
@@ -159,8 +160,9 @@ public class PathFilter(string pattern)
             path = path[index..];
         }
 
-        // If there isn't an trailing * wildcard, the url must end after the last token
-        return path.Length == 0 || pattern.EndsWith('*');
+        // If there isn't an trailing * wildcard, the url must end with the last token. It may occur
+        // earlier too, as in "a.cs.cs" for "*.cs", so the end is checked and not what is left.
+        return pattern.EndsWith('*') || name.EndsWith(tokens[^1], StringComparison.InvariantCulture);
     }
 
     private static bool CanBeFile(string path)

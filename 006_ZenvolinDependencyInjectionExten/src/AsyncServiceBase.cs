@@ -11,7 +11,7 @@ namespace Zenvolin.DependencyInjection.Extensions
         /// The cancellation token.
         /// This is canceled when the class is disposed.
         /// </summary>
-        protected CancellationToken CancellationToken => _cts?.Token ?? CancellationToken.None;
+        protected CancellationToken CancellationToken => _cts?.Token ?? new CancellationToken(true);
 
         /// <inheritdoc />
         protected virtual void Dispose(bool disposing)
@@ -22,8 +22,8 @@ namespace Zenvolin.DependencyInjection.Extensions
                 return;
 
             _cts.Cancel();
-            // Clearing the source makes CancellationToken fall back to CancellationToken.None
-            // afterwards, so code reading it after disposal gets a token that never cancels.
+            // Clearing the source makes CancellationToken fall back to a cancelled token
+            // afterwards, so code reading it after disposal still sees the cancellation.
             _cts = null;
         }
 

@@ -63,7 +63,10 @@ namespace Zenvolin.DependencyInjection.Extensions
                 services.Add(new ServiceDescriptor(factoryType, typeof(TFactory), factoryLifetime));
                 // The produced service resolves the factory through that interface on every
                 // request, so the factory lifetime and the product lifetime apply independently.
-                services.Add(new ServiceDescriptor(serviceType, sp => ((IServiceFactory<object>)sp.GetRequiredService(factoryType)).Create(), lifetime));
+                // Create is called through that interface too, as a factory of several services
+                // has one Create for each.
+                var create = factoryType.GetMethod(nameof(IServiceFactory<object>.Create))!;
+                services.Add(new ServiceDescriptor(serviceType, sp => create.Invoke(sp.GetRequiredService(factoryType), BindingFlags.DoNotWrapExceptions, null, null, null)!, lifetime));
             }
             return services;
         }

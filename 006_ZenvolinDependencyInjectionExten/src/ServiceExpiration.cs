@@ -74,7 +74,9 @@ namespace Zenvolin.DependencyInjection.Extensions
                 // while it was waiting.
                 while (Remaining.Ticks > 0)
                 {
-                    await Task.Delay(Remaining, _cts.Token);
+                    // Remaining is read again here, so it may have run out since the check, and a
+                    // long lifespan is waited for in steps Task.Delay accepts.
+                    await Task.Delay(TimeSpan.FromTicks(Math.Clamp(Remaining.Ticks, 0, TimeSpan.TicksPerMillisecond * int.MaxValue)), _cts.Token);
                 }
             }
             catch (OperationCanceledException)

@@ -65,6 +65,11 @@ namespace Zenvolin.VRC.OSCLink.Api
                 {
                     return await System.Net.Http.Json.HttpContentJsonExtensions.ReadFromJsonAsync<Zenvolin.VRC.OSCLink.Unity.MenuDescriptor>(httpResponse_.Content, cancellationToken);
                 }
+                case System.Net.HttpStatusCode.NoContent:
+                {
+                    // The session has no menu
+                    return null!;
+                }
                 case System.Net.HttpStatusCode.NotFound:
                 {
                     throw await ApiException.CreateAsync<Zenvolin.VRC.OSCLink.Api.ProblemDetails>(httpResponse_, cancellationToken);

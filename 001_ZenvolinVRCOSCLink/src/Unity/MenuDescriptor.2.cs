@@ -31,9 +31,8 @@ public class MenuControlLabel
 
     public bool IsEmpty()
     {
-        // A label counts as empty when either the text or the icon is missing, not only when both
-        // are.
-        return string.IsNullOrEmpty(Label) || string.IsNullOrEmpty(Icon);
+        // A label counts as empty only when both the text and the icon are missing.
+        return string.IsNullOrEmpty(Label) && string.IsNullOrEmpty(Icon);
     }
 }
 

@@ -118,7 +118,7 @@ public class MenuControlLabel
     /// <summary>
     /// Checks if the structure is empty and holds no content.
     /// </summary>
-    public bool IsEmpty() => string.IsNullOrEmpty(Label) || string.IsNullOrEmpty(Icon);
+    public bool IsEmpty() => string.IsNullOrEmpty(Label) && string.IsNullOrEmpty(Icon);
 }
 
 /// <summary>

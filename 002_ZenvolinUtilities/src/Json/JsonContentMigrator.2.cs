@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -12,7 +13,7 @@ namespace Zenvolin.Utilities.Json;
 /// the content type's assembly.
 /// </summary>
 internal static class JsonContentMigrator {
-    private static readonly Dictionary<Type, Migrations> MigrationsLookup = [];
+    private static readonly ConcurrentDictionary<Type, Migrations> MigrationsLookup = [];
 
     public readonly record struct Migrations(
         int CurrentVersion,

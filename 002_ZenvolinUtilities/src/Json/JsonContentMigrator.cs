@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using System.Reflection;
 using Zenvolin.Utilities.Formatting;
@@ -8,9 +9,10 @@ namespace Zenvolin.Utilities.Json;
 
 internal static class JsonContentMigrator {
 	/// <summary>
-	/// Filled on the first lookup of each type and never evicted.
+	/// Filled on the first lookup of each type and never evicted; concurrent, as content may be
+	/// migrated on several threads at once.
 	/// </summary>
-	private static readonly Dictionary<Type, Migrations> MigrationsLookup = [];
+	private static readonly ConcurrentDictionary<Type, Migrations> MigrationsLookup = [];
 
 	public static JsonNode? Migrate(Type contentType, JsonContainer container) {
 		var (targetVersion, contentTypeName, migrations) = GetMigrations(contentType);

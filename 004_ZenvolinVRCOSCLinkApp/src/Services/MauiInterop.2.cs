@@ -26,11 +26,15 @@ public class MauiInterop
     /// </summary>
     public void Initialize(IServiceProvider blazorServices)
     {
-        // On the first initialization the MAUI services come from the newest window's handler.
-        if (!ready.Task.IsCompleted)
+        // Early awaiters keep the first source; only a repeat call needs a fresh one, as a
+        // completed source cannot be completed again.
+        if (ready.Task.IsCompleted)
         {
             ready = new TaskCompletionSource<MauiInterop>();
-
+        }
+        // On the first initialization the MAUI services come from the newest window's handler.
+        else
+        {
             currentWindow = Application.Current!.Windows[^1];
             MauiServices = currentWindow.Handler!.GetServiceProvider();
         }

@@ -26,9 +26,11 @@ public class MauiInterop
     ///     Stores BlazorServices and completes the awaitable readiness task
     /// </summary>
     public void Initialize(IServiceProvider blazorServices) {
-        if(!ready.Task.IsCompleted) {
+        // Early awaiters keep the first source; only a repeat call needs a fresh one, as a
+        // completed source cannot be completed again.
+        if(ready.Task.IsCompleted)
             ready = new TaskCompletionSource<MauiInterop>();
-
+        else {
             // Takes the newest window, so this assumes it belongs to the Blazor view now starting.
             currentWindow = Application.Current!.Windows[^1];
             MauiServices = currentWindow.Handler!.GetServiceProvider();

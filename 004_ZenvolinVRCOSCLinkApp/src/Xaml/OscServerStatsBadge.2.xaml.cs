@@ -39,8 +39,12 @@ public partial class OscServerStatsBadge : Microsoft.Maui.Controls.ContentView, 
         // Unregister any previous events
         UnregisterEvents();
 
+        // A view detached from its handler has no services to take until it gets a new one.
+        if (this.Handler is null)
+            return;
+
         // Then register events
-        this.interop = await this.Handler!.GetRequiredService<MauiInterop>();
+        this.interop = await this.Handler.GetRequiredService<MauiInterop>();
         this.toasts = this.interop.BlazorServices.GetRequiredService<ToastService>();
         this.osc = this.interop.BlazorServices.GetRequiredService<OscServerManager>();
         this.serverConfig = this.interop.BlazorServices.GetRequiredService<IOptions<ServerConfiguration>>();

@@ -38,8 +38,11 @@ public partial class OscServerStatsBadge : ContentView, IDisposable
         // Detaches from the previous OscServerManager so a handler change does not
         // double-subscribe Toggled.
         UnregisterEvents();
+        // A view detached from its handler has no services to take until it gets a new one.
+        if(Handler is null)
+            return;
 
-        interop = await Handler!.GetRequiredService<MauiInterop>();
+        interop = await Handler.GetRequiredService<MauiInterop>();
         toasts = interop.BlazorServices.GetRequiredService<ToastService>();
         osc = interop.BlazorServices.GetRequiredService<OscServerManager>();
         serverConfig = interop.BlazorServices.GetRequiredService<IOptions<ServerConfiguration>>();

@@ -86,10 +86,10 @@ public static class ServiceLocatorExtensions
     public static IServiceLocator WithAttribute<TAttribute>(this IServiceLocator locator, Predicate<TAttribute> predicate)
         where TAttribute : Attribute
     {
-        // GetCustomAttribute<T> throws AmbiguousMatchException when a class has the attribute more
-        // than once, which AllowMultiple permits on ServiceAttribute.
+        // A class may have the attribute more than once, which AllowMultiple permits on
+        // ServiceAttribute; it is kept when any of them matches.
         return locator.Filter(query => query
-            .Select(x => new { x, attr = x.GetCustomAttribute<TAttribute>() })
+            .Select(x => new { x, attr = x.GetCustomAttributes<TAttribute>().FirstOrDefault(a => predicate(a)) })
             .Where(x => x.attr != null && predicate(x.attr))
             .Select(x => x.x));
     }

@@ -35,7 +35,12 @@ internal class AnnotatedServicesBuilder : IServiceCollectionBuilder
                 }
                 else if (attr?.Enumerable == true)
                 {
-                    services.TryAddEnumerable(descriptor);
+                    // TryAddEnumerable refuses a class registered as itself, which has no other
+                    // implementation to tell apart from, so it is added when not there yet.
+                    if (descriptor.ServiceType == descriptor.ImplementationType)
+                        services.TryAdd(descriptor);
+                    else
+                        services.TryAddEnumerable(descriptor);
                 }
                 else
                 {

@@ -8,6 +8,7 @@ using Zenvolin.VRC.OSCLink.App.Data;
 using Zenvolin.VRC.OSCLink.App.Data.Common;
 using Zenvolin.VRC.OSCLink.App.Data.Presets;
 using Zenvolin.VRC.OSCLink.App.Services.Presets;
+using Zenvolin.VRC.OSCLink.App.Services.Settings;
 using Zenvolin.VRC.OSCLink.Razor.Services;
 using Zenvolin.VRC.OSCLink.Shared;
 using Zenvolin.VRC.OSCLink.Tests.Razor;
@@ -102,6 +103,30 @@ public class PresetsTests : AppTestContext
         await model.NavigateAsync(inner.Id);
         Assert.Equal([outer.Id, inner.Id], model.Crumbs.Select(x => x.Id));
         Assert.Equal("Body/*", model.Settings[^1].Blacklist.Single().Expression);
+    }
+
+    [Fact]
+    public async Task MovingAnItemToTheRoot_PutsItAfterTheAvatarsOwnItems()
+    {
+        await Presets.SavePresetsAsync("avtr_other", [new Preset { Name = "Theirs", Avatar = null! }]);
+        var model = PresetsViewModel.Create(Services);
+        await model.SetAvatarAsync("avtr_mine");
+        await model.NavigateAsync(null);
+        var folder = await model.CreateCategoryAsync();
+        await model.NavigateAsync(folder.Id);
+
+        Assert.Equal(1, await model.GetItemCountAsync(null));
+    }
+
+    [Fact]
+    public async Task Layout_ChosenBeforeItWasEverRead_IsStored_AndACancelledReadIsTriedAgain()
+    {
+        await PresetsViewModel.Create(Services).SetLayoutAsync(PresetLayout.Joined);
+
+        // A later start, whose first read is cancelled by leaving the page.
+        var prefs = new UserPrefs(Services.GetRequiredService<IDbContextFactory<AppDbContext>>());
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => prefs.GetAsync("preset-layout", new CancellationToken(true)));
+        Assert.Equal(PresetLayout.Joined, await prefs.GetAsync<PresetLayout>("preset-layout"));
     }
 
     [Fact]

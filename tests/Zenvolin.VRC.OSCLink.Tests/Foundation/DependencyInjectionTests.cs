@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Zenvolin.DependencyInjection.Extensions;
 using Zenvolin.DependencyInjection.Extensions.Attributes;
+using Zenvolin.DependencyInjection.Extensions.Builders;
 
 namespace Zenvolin.VRC.OSCLink.Tests.Foundation;
 
@@ -15,6 +16,18 @@ public class TestScopedService;
 [Transient]
 public class TestTransientService;
 
+[Singleton(Enumerable = true)]
+public class TestEnumerableService;
+
+[Scoped, Transient]
+public class TestTwiceMarkedService;
+
+public class TestTwoServicesFactory : IServiceFactory<TestScopedService>, IServiceFactory<TestTransientService>
+{
+    TestScopedService IServiceFactory<TestScopedService>.Create() => new();
+    TestTransientService IServiceFactory<TestTransientService>.Create() => new();
+}
+
 public class DependencyInjectionTests
 {
     [Fact]
@@ -26,6 +39,17 @@ public class DependencyInjectionTests
         Assert.DoesNotContain(services, x => x.ServiceType == typeof(TestGreeter));
         Assert.Contains(services, x => x.ServiceType == typeof(TestScopedService) && x.Lifetime == ServiceLifetime.Scoped);
         Assert.Contains(services, x => x.ServiceType == typeof(TestTransientService) && x.Lifetime == ServiceLifetime.Transient);
+        Assert.Single(services, x => x.ServiceType == typeof(TestEnumerableService));
+        Assert.Equal([typeof(TestTwiceMarkedService)], new[] { typeof(TestTwiceMarkedService) }.FindServices().WithAttribute<ServiceAttribute>(x => x.Lifetime == ServiceLifetime.Transient).GetTypes());
+    }
+
+    [Fact]
+    public void AddFactory_MakesEachServiceWithItsOwnCreate()
+    {
+        var provider = new ServiceCollection().AddFactory<TestTwoServicesFactory>(ServiceLifetime.Transient).BuildServiceProvider();
+
+        Assert.IsType<TestScopedService>(provider.GetRequiredService<TestScopedService>());
+        Assert.IsType<TestTransientService>(provider.GetRequiredService<TestTransientService>());
     }
 
     private static async Task<int> AddLaterAsync(int a, ITestGreeter greeter)

@@ -126,8 +126,19 @@ public static class MenuControlExtensions
             if (tagPart == "s")
                 return ("s", "");
 
+            // A closing colour tag has no argument; it only needs to name the span it closes.
+            if (tagPart == "color" && tagEnd)
+                return ("span", "");
+
             if (tagPart == "color" && arg is not null) {
-                var color = SD.ColorTranslator.FromHtml(arg);
+                SD.Color color;
+                // An argument that is no colour drops the tag, as unknown tags are dropped.
+                try {
+                    color = SD.ColorTranslator.FromHtml(arg);
+                }
+                catch (Exception e) when (e is ArgumentException or FormatException) {
+                    return null;
+                }
                 // The parsed colour is re-emitted as six hex digits, so e.g. "red" becomes
                 // "#ff0000" and no raw argument reaches the HTML.
                 return ("span", $"style=\"color: #{color.R:x2}{color.G:x2}{color.B:x2}\"");

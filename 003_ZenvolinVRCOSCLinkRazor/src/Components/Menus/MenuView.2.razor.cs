@@ -189,8 +189,8 @@ public class MenuView
             return;
 
         // Writes true for every open frame, not just the newest, one write at a time from the top
-        // of the stack.
-        foreach (var control in history.Select(x => x.Control).OfType<MenuControl>())
+        // of the stack. The frames are copied first, as the history may change during a write.
+        foreach (var control in history.Select(x => x.Control).OfType<MenuControl>().ToList())
         {
             await Helper.WriteAsync(true, control);
         }

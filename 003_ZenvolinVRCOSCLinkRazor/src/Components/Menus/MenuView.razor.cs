@@ -95,13 +95,13 @@ namespace Zenvolin.VRC.OSCLink.Razor.Components.Menus
         /// <summary>
         /// Callers do not wait for this. It writes true for every MenuControl in the history,
         /// including ones already written, one write at a time. Folder models have nothing to write
-        /// and are skipped.
+        /// and are skipped. The frames are copied first, as the history may change during a write.
         /// </summary>
         private async void SyncHistoryParams()
         {
             if (!StateClient.Joined) return;
 
-            foreach (var control in history.Select(x => x.Control).OfType<MenuControl>())
+            foreach (var control in history.Select(x => x.Control).OfType<MenuControl>().ToList())
             {
                 await Helper.WriteAsync(true, control);
             }

@@ -33,14 +33,15 @@ public class MenuViewModel
         // The first descriptor menu is treated as the expressions root.
         AddBuiltinMenus(descriptor?.Menus.FirstOrDefault());
 
-        // Built after the built-in menus are added so the Tools folder is indexed too; two folders
-        // pointing at the same submenu would throw here.
+        // Built after the built-in menus are added so the Tools folder is indexed too; of two folders
+        // pointing at the same submenu, the first one found stands for it.
         menuControlLookup =
             Root
             .Walk(GetMenu)
             .Select(x => x.Control)
             .OfType<IMenuFolderControl>()
             .Where(x => x.SubMenu != null)
+            .DistinctBy(x => x.SubMenu)
             .ToDictionary(x => x.SubMenu!);
     }
 

@@ -76,7 +76,9 @@ public class SessionConnector : ComponentBase, IDisposable
 	private async Task SetSessionIdFromUrlAsync()
 	{
 		var fragment = ParseSessionId(Nav.Uri);
-		if (fragment.IsNullOrWhiteSpace())
+		// Connecting toggles, so a client already in a session, as when coming back to its link,
+		// is left as it is.
+		if (fragment.IsNullOrWhiteSpace() || StateClient.Joined)
 			return;
 
 		Model.SessionId = fragment!;

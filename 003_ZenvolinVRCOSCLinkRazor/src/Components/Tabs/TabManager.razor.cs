@@ -46,6 +46,8 @@ public class TabManager : ComponentBase
 	public void Add(Tab tab)
 	{
 		_tabs.Add(tab);
+		// Tabs register after the parameters are set, so the named tab is looked up again.
+		active = Math.Max(0, _tabs.FindIndex(x => x.Name == Tab));
 		// Re-renders so the header includes tabs that register themselves during their own
 		// initialization.
 		StateHasChanged();

@@ -87,8 +87,9 @@ public class PresetListView : ComponentBase, IDisposable
     {
         // SubscribeAndInvoke also runs the handler with the current value, so an avatar that is
         // already loaded is picked up at once.
-        OscServer.Server!.Sync.AvatarId.SubscribeAndInvoke(OnAvatarLoaded);
-        OscServer.Server!.Sync.StateClient.Menu.SubscribeAndInvoke(OnMenuLoaded);
+        // A stop raises Toggled too, and then there is no server to subscribe to.
+        OscServer.Server?.Sync.AvatarId.SubscribeAndInvoke(OnAvatarLoaded);
+        OscServer.Server?.Sync.StateClient.Menu.SubscribeAndInvoke(OnMenuLoaded);
     }
 
     private void OnMenuLoaded(object? sender, Utilities.ValueChangedEventArgs<MenuDescriptor?> e)

@@ -308,8 +308,9 @@ public class PresetsViewModel
             return Items.Count;
         
         await using var db = await dbf.CreateDbContextAsync();
-        var presetCount = await db.Presets.CountAsync(x => x.CategoryId == categoryId);
-        var folderCount = await db.PresetCategories.CountAsync(x => x.CategoryId == categoryId);
+        // The root level is shared by every avatar, so only the current avatar's items count.
+        var presetCount = await db.Presets.CountAsync(x => x.Avatar == CurrentAvatar && x.CategoryId == categoryId);
+        var folderCount = await db.PresetCategories.CountAsync(x => x.Avatar == CurrentAvatar && x.CategoryId == categoryId);
         return presetCount + folderCount;
     }
     

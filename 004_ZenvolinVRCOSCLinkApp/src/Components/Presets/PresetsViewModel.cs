@@ -281,10 +281,11 @@ public class PresetsViewModel(IDbContextFactory<AppDbContext> dbf, UserPrefs use
             return Items.Count;
 
         await using var db = await dbf.CreateDbContextAsync(ct);
+        // The root level is shared by every avatar, so only the current avatar's items count.
         var presetCount = await db.Presets
-            .CountAsync(x => x.CategoryId == categoryId, ct);
+            .CountAsync(x => x.Avatar == CurrentAvatar && x.CategoryId == categoryId, ct);
         var subCategoryCount = await db.PresetCategories
-            .CountAsync(x => x.CategoryId == categoryId, ct);
+            .CountAsync(x => x.Avatar == CurrentAvatar && x.CategoryId == categoryId, ct);
         return presetCount + subCategoryCount;
     }
 

@@ -2,6 +2,7 @@ using Microsoft.Extensions.Options;
 using Zenvolin.VRC.OSCLink.App.Common;
 using Zenvolin.VRC.OSCLink.Api;
 using Zenvolin.VRC.OSCLink.Razor.Services;
+using System.Collections.Concurrent;
 using System.IO;
 using Zenvolin.DependencyInjection.Extensions;
 using Zenvolin.DependencyInjection.Extensions.Attributes;
@@ -53,7 +54,10 @@ public class StateSyncService : IAsyncDisposable
 
     private bool _disposed;
     private List<Regex> syncBlacklist = [];
-    private Dictionary<string, bool> syncBlacklistLookup = [];
+    /// <summary>
+    /// Concurrent, as OSC messages and the hub's writes check addresses on different threads.
+    /// </summary>
+    private ConcurrentDictionary<string, bool> syncBlacklistLookup = [];
 
     /// <summary>
     /// ID of the avatar currently equipped in VRC

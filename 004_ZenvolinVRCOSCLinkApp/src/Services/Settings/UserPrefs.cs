@@ -26,9 +26,9 @@ public class UserPrefs
         return JsonSerializer.Deserialize<T>(value);
     }
 
-    public Task<UserPreference> GetAsync(string key, CancellationToken ct = default)
+    public async Task<UserPreference> GetAsync(string key, CancellationToken ct = default)
     {
-        return _cache.GetOrAdd(
+        var lookup = _cache.GetOrAdd(
             key,
             static async (key, args) =>
             {
@@ -46,6 +46,16 @@ public class UserPrefs
                 return pref;
             },
             (dbf, ct));
+        try
+        {
+            return await lookup;
+        }
+        catch
+        {
+            // A cancelled or failed lookup is not kept, so the next caller reads the key again.
+            _cache.TryRemove(new(key, lookup));
+            throw;
+        }
     }
 
     public Task SaveAsync<T>(string key, T value, CancellationToken ct = default)
@@ -60,10 +70,13 @@ public class UserPrefs
 
     public async Task SaveAsync(UserPreference pref, CancellationToken ct = default)
     {
-        _cache[pref.Key] = Task.FromResult(pref);
-
         await using var db = await dbf.CreateDbContextAsync(ct);
-        db.UserPrefs.Update(pref);
+        // A key that was never read has no row yet, so it is inserted instead of updated.
+        if (await db.UserPrefs.AnyAsync(x => x.Key == pref.Key, ct))
+            db.UserPrefs.Update(pref);
+        else
+            db.UserPrefs.Add(pref);
         await db.SaveChangesAsync(ct);
+        _cache[pref.Key] = Task.FromResult(pref);
     }
 }
