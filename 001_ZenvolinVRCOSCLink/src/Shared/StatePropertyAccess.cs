@@ -9,25 +9,20 @@ public enum StatePropertyAccess
     /// <summary>
     /// The property has no value.
     /// </summary>
-    NoValue = 0,
+    None = 0,
     
     /// <summary>
     /// The value will be defined by a remote client, and the server will it.
     /// </summary>
-    ReadOnly = 1,
+    Read = 1,
     
     /// <summary>
     /// The server will define the value, but clients can access it.
     /// </summary>
-    WriteOnly = 2,
+    Write = 2,
     
     /// <summary>
     /// Both the client and server can access and define the value.
     /// </summary>
-    ReadWrite = ReadOnly | WriteOnly,
-
-    // The names the app and the library use.
-    None = NoValue,
-    Read = ReadOnly,
-    Write = WriteOnly,
+    ReadWrite = Read | Write,
 }

@@ -60,7 +60,7 @@ public class MenuControl : IMenuFolderControl, IMenuControl
     public string Name { get; set; } = "";
 
     /// <summary>
-    /// Control type, e.g. <see cref="MenuControlType.FOLDER"/> or <see cref="MenuControlType.RADIAL"/>.
+    /// Control type, e.g. <see cref="MenuControlType.SubMenu"/> or <see cref="MenuControlType.RadialPuppet"/>.
     /// </summary>
     public MenuControlType Type { get; set; }
 

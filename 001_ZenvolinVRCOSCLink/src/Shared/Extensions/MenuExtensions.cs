@@ -81,7 +81,7 @@ public static class MenuExtensions
             
             // The first non-folder control ends the search and is returned, and any remaining path
             // parts are ignored.
-            if (ctrl.Type != Unity.MenuControlType.Folder)
+            if (ctrl.Type != Unity.MenuControlType.SubMenu)
                 break;
             
             if (ctrl.SubMenu == null)
