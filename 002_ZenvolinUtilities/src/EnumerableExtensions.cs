@@ -141,7 +141,7 @@ namespace Zenvolin.Utilities
         {
             // The first result selector call gets null as previous. For a to b, with walker(b)
             // returning null, the results are (null, a) and (a, b).
-            var previous = (T)default!;
+            T previous = default!;
             // A null start yields nothing. The walk ends only when walker returns null, so a chain
             // that loops back never ends.
             while (item is not null)
