@@ -59,10 +59,10 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 	[Parameter, EditorRequired]
 	public Expression<Func<T?>> ParamExpression
 	{
-		get => ic;
+		get => paramExpression;
 		// Caches the field identifier so that Key can fall back to the bound member's name when
 		// Name is not given.
-		set => identifier = FieldIdentifier.Create(ic = value);
+		set => identifier = FieldIdentifier.Create(paramExpression = value);
 	}
 
 	/// <summary>
@@ -75,7 +75,7 @@ public class QueryNavLink<T> : ComponentBase, IDisposable
 	[Inject] private NavigationManager Nav { get; set; } = null!;
 
 	private FieldIdentifier identifier;
-	private Expression<Func<T?>> ic = null!;
+	private Expression<Func<T?>> paramExpression = null!;
 
 	/// <summary>
 	/// An explicit Name takes precedence over the name taken from the bound expression.

@@ -41,8 +41,8 @@ public class QueryParam<[DynamicallyAccessedMembers(DynamicallyAccessedMemberTyp
 	[Parameter, EditorRequired]
 	public Expression<Func<T?>> ValueExpression
 	{
-		get => ic;
-		set => identifier = FieldIdentifier.Create(ic = value);
+		get => valueExpression;
+		set => identifier = FieldIdentifier.Create(valueExpression = value);
 	}
 
 	/// <summary>
@@ -107,7 +107,7 @@ public class QueryParam<[DynamicallyAccessedMembers(DynamicallyAccessedMemberTyp
 	private bool initialized;
 	private T? value;
 	private FieldIdentifier identifier;
-	private Expression<Func<T?>> ic = null!;
+	private Expression<Func<T?>> valueExpression = null!;
 	private string Key => Name ?? identifier.FieldName ?? throw new ArgumentException($"Either {nameof(Name)} or {nameof(ValueExpression)} must be set.");
 
 	private void Set()

@@ -104,11 +104,9 @@ public static class ChangeDetection
     /// <returns>Whether <paramref name="newValue"/> is changed with <paramref name="value"/>.</returns>
     public static bool IsChanged<T>(this ParameterView view, T value, out T newValue, [CallerArgumentExpression("value")] string name = "")
     {
-        var old = value;
         // The parameter name comes from the argument expression, so the argument must be a plain
         // member whose text equals the parameter name, e.g. Value.
         newValue = view.GetValueOrDefault<T>(name)!;
-        var changed = Equals(old, newValue);
-        return !changed;
+        return !Equals(value, newValue);
     }
 }

@@ -70,8 +70,8 @@ internal static class HubConnectionExtensions
                     if (exceptions is null)
                         exceptions = [];
                     exceptions.Add(ex);
-                } // end of catch
-            } // end of foreach
+                }
+            }
 
             // Cleared before throwing so a second Dispose is a no-op and never retries handlers
             // that already failed.

@@ -5,11 +5,11 @@ namespace Zenvolin.VRC.OSCLink.Razor.Extensions;
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
 public sealed class HubClientProxyAttribute : Attribute
-{ } // HubClientProxyAttribute
+{ }
 
 /// <summary>
 /// Marks a method that builds a typed proxy for calling hub methods.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method)]
 public sealed class HubServerProxyAttribute : Attribute
-{ } // HubServerProxyAttribute
+{ }

@@ -62,15 +62,12 @@ public class Sidebar : ComponentBase, IDisposable
         {
             // The callback is wrapped in InvokeAsync so that it runs on the component's
             // dispatcher, even when it fires outside a render event.
-            var task = await Storage.Value(collapsed, value => InvokeAsync(async () =>
+            collapsed = await Storage.Value(collapsed, value => InvokeAsync(async () =>
             {
                 await foldout.CustomCollapse(Js, value);
             }));
-            
-            collapsed = task;
 
-            var themeTask = await Storage.Value(_theme, _ => InvokeAsync(OnThemeChanged));
-            _theme = themeTask;
+            _theme = await Storage.Value(_theme, _ => InvokeAsync(OnThemeChanged));
             // Applies the loaded theme right away, using the same step the change callback runs.
             await OnThemeChanged();
         }

@@ -26,8 +26,7 @@ public class TopRow : ComponentBase
         {
             // Uses the sidebar's storage key, so toggling here changes the value the sidebar
             // listens to. The default here is false.
-            var value = await Storage.Value(Sidebar.KeyCollapsed, false);
-            navCollapsed = value;
+            navCollapsed = await Storage.Value(Sidebar.KeyCollapsed, false);
         }
     }
 

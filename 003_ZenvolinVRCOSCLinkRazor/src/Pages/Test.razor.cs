@@ -23,7 +23,7 @@ public class Test : ComponentBase
     /// then they are null, so only the click handlers may use them.
     /// </summary>
     SelectPrompt<int> selectRng = null!;
-    Prompt<RandomNumberGeneratorModel, int> lalala = null!;
+    Prompt<RandomNumberGeneratorModel, int> randomNumberPrompt = null!;
     int pickedNumber = 0;
 
     [Inject]
@@ -63,8 +63,7 @@ public class Test : ComponentBase
         {
             // This object becomes c.Input in the second prompt and so becomes the form model. The
             // inputs start at Min 69 and Max 420, which gives results from 69 to 419.
-            var number = await lalala.Show(new RandomNumberGeneratorModel { Min = 69, Max = 420 });
-            pickedNumber = number;
+            pickedNumber = await randomNumberPrompt.Show(new RandomNumberGeneratorModel { Min = 69, Max = 420 });
         }));
         builder.AddMarkupContent(8, "\r\n    Show instant modal\r\n");
         builder.CloseElement();
@@ -202,7 +201,7 @@ public class Test : ComponentBase
             }));
             b.CloseComponent();
         }));
-        builder.AddComponentReferenceCapture(83, value => lalala = (Prompt<RandomNumberGeneratorModel, int>)value);
+        builder.AddComponentReferenceCapture(83, value => randomNumberPrompt = (Prompt<RandomNumberGeneratorModel, int>)value);
         builder.CloseComponent();
     }
 

@@ -235,11 +235,11 @@ public static class ExpressionsParameterHelperExtensions
 			case MenuControlType.Toggle:
 				if (control.Value == null || control.Parameter == null)
 					return false;
-				if (helper.ReadFloat(control.Parameter.ParameterToAddress()) is not { } floatValue_)
+				if (helper.ReadFloat(control.Parameter.ParameterToAddress()) is not { } parameterValue)
 					return false;
 				// A toggle counts as on within 0.01 of its configured value, so a stored 0.995
 				// still matches 1.
-				boolValue = MathF.Abs(floatValue_ - control.Value.Value) <= 0.01f;
+				boolValue = MathF.Abs(parameterValue - control.Value.Value) <= 0.01f;
 				return true;
 
 			// Float
@@ -256,11 +256,11 @@ public static class ExpressionsParameterHelperExtensions
 			// Vector2
 			case MenuControlType.TwoAxisPuppet:
 			{
-				var param0 = control.SubParameters?.ElementAtOrDefault(0);
-				var param1 = control.SubParameters?.ElementAtOrDefault(1);
+				var horizontalParameter = control.SubParameters?.ElementAtOrDefault(0);
+				var verticalParameter = control.SubParameters?.ElementAtOrDefault(1);
 
-				var x = param0 is null ? null : helper.ReadFloat(param0.ParameterToAddress());
-				var y = param1 is null ? null : helper.ReadFloat(param1.ParameterToAddress());;
+				var x = horizontalParameter is null ? null : helper.ReadFloat(horizontalParameter.ParameterToAddress());
+				var y = verticalParameter is null ? null : helper.ReadFloat(verticalParameter.ParameterToAddress());
 				if (x == null && y == null)
 					return false;
 

@@ -90,7 +90,7 @@ public sealed class StateHubClient(
             // working without a server.
             await connection.StartAsync(cancellationToken);
         }
-        catch when (true)
+        catch
         {
             hub = NullStateHub.Instance;
         }
@@ -284,7 +284,7 @@ public sealed class StateHubClient(
                 return;
             }
 
-            Menu!.Value ??= await stateApi.GetMenuAsync(Session.Id, CancellationToken.None);
+            Menu.Value ??= await stateApi.GetMenuAsync(Session.Id, CancellationToken.None);
         }
         else
         {

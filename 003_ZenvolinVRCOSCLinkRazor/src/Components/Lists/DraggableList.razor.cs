@@ -174,17 +174,17 @@ public class DraggableList<T> : ComponentBase
 
         if (dragAbove == -1) return; // Not actually dropped into this area
 
-        var value = dragAbove;
+        var newIndex = dragAbove;
         // If the dragged row's index is missing, the source index becomes -1.
         var index = e.GetKeyedValue(id, -1);
         
         // Removing the source row shifts later rows up by one. For example, moving row 1 above row
         // 4 reports 1 → 3.
-        if (index < value)
-            value--; // Items < n should be at the same position after dropping
+        if (index < newIndex)
+            newIndex--; // Items < n should be at the same position after dropping
 
         dragAbove = -1;
 
-        await Reordered.InvokeAsync(new ListReorderedEventArgs(index, value));
+        await Reordered.InvokeAsync(new ListReorderedEventArgs(index, newIndex));
     }
 }

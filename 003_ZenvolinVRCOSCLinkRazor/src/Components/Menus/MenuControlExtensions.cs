@@ -115,9 +115,9 @@ public static class MenuControlExtensions
         (string tagStr, string extra)? ParseTag(string tag)
         {
             // An empty tag such as "<>" yields no entries, so indexing the first part would throw.
-            var tSplit = tag.TrimStart('/').Split('=', StringSplitOptions.RemoveEmptyEntries);
-            var tagPart = tSplit.ElementAtOrDefault(0);
-            var arg = tSplit.ElementAtOrDefault(1);
+            var parts = tag.TrimStart('/').Split('=', StringSplitOptions.RemoveEmptyEntries);
+            var tagPart = parts.ElementAtOrDefault(0);
+            var arg = parts.ElementAtOrDefault(1);
 
             if (tagPart == "b")
                 return ("b", "");

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Zenvolin.DependencyInjection.Extensions;
-using ISP = System.IServiceProvider;
 
 namespace Zenvolin.VRC.OSCLink.Razor.Components.Modals;
 
@@ -14,7 +13,7 @@ public partial class EditModel<T> : ComponentBase, IDisposable
     public RenderFragment<T>? ChildContent { get; set; }
 
     [Inject]
-    private ISP? Services { get; set; }
+    private IServiceProvider? Services { get; set; }
 
     protected override void OnInitialized()
     {

@@ -32,7 +32,7 @@ public static class ComponentCssVariableExtensions
         if (PropCache.TryGetValue(type, out var props))
         {
             return props;
-        } // end of if
+        }
 
         // Reflection runs once per component type. Only public, readable instance properties with
         // CssVariable are kept.
@@ -41,7 +41,7 @@ public static class ComponentCssVariableExtensions
             .Where(x => x is not null && x.CanRead)
             .WithAttribute<CssVariableAttribute>()
             .ToArray();
-    } // end of GetProperties
+    }
 
     /// <summary>Renders css variables specified on the given component type.</summary>
     public static string RenderCssVariables(this ComponentBase component)
@@ -71,5 +71,5 @@ public static class ComponentCssVariableExtensions
         }
 
         return sb.ToString();
-    } // end of RenderCssVariables
-} // end of ComponentCssVariableExtensions
+    }
+}

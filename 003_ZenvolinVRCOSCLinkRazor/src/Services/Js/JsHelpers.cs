@@ -5,7 +5,7 @@ using Microsoft.JSInterop;
 
 namespace Zenvolin.VRC.OSCLink.Razor.Services.Js;
 
-[ScopedAttribute]
+[Scoped]
 public class JsHelpers
 {
     /*

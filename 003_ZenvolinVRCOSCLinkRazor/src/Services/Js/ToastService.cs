@@ -11,7 +11,7 @@ namespace Zenvolin.VRC.OSCLink.Razor.Services.Js;
 /// Transient, so each consumer gets its own instance; the JsHelpers it receives is scoped and
 /// shared within the scope.
 /// </summary>
-[TransientAttribute]
+[Transient]
 public class ToastService
 {
     private readonly BlazorRenderer _razor;

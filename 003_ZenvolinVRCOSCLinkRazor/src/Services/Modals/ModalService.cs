@@ -16,13 +16,13 @@ public class ModalService
 
     public void Show(ModalModel model)
     {
-        ModalContext p = new ModalContext(model);
-        Modals.Add(p);
+        var context = new ModalContext(model);
+        Modals.Add(context);
         // The continuation may run off the UI thread, so listeners must marshal back before
         // rendering.
-        p.Task.ContinueWith(_ =>
+        context.Task.ContinueWith(_ =>
         {
-            Modals.Remove(p);
+            Modals.Remove(context);
             Updated?.Invoke();
         });
         Updated?.Invoke();

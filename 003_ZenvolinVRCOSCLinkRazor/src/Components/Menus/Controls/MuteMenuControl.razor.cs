@@ -49,7 +49,7 @@ public class MuteMenuControl : ButtonMenuControl, IDisposable
     /// Only the shared mute path triggers a refresh. The event can be raised outside the
     /// component's dispatcher, hence InvokeAsync.
     /// </summary>
-    private void OnPropertyUpdated(StatePropertyUpdateModel model, StatePropertyUpdateType b)
+    private void OnPropertyUpdated(StatePropertyUpdateModel model, StatePropertyUpdateType _)
     {
         if(model.Path != StateAddress)
             return;

@@ -26,7 +26,7 @@ public class TwoAxisInputMenuControl : AxisMenuControl, IDisposable {
         StateClient.StatePropertyUpdated += OnPropertyUpdated;
     }
 
-    private void OnPropertyUpdated(StatePropertyUpdateModel model, StatePropertyUpdateType b) {
+    private void OnPropertyUpdated(StatePropertyUpdateModel model, StatePropertyUpdateType _) {
         if (model.Path != AddressHorizontal && model.Path != AddressVertical) {
             return;
         }

@@ -80,8 +80,8 @@ public partial class AxisEditor : ComponentBase
         // is coalesced here.
         norm = norm.CoalesceNaN();
 
-        foreach (var (point, range1) in SnapPoints) {
-            var threshold = range1 * range1;
+        foreach (var (point, snapRange) in SnapPoints) {
+            var threshold = snapRange * snapRange;
             var dist = Vector2.DistanceSquared(point, norm);
 
             // This snaps when the squared distance is at most twice range squared. For the center

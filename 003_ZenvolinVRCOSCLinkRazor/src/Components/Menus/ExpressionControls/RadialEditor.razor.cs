@@ -98,47 +98,47 @@ public class RadialEditor : ComponentBase
     private async Task SetValue(Vector2 cursor)
     {
         // Maps the page position to -1..1 on each axis, with the dial centre at 0.
-        var v = ((cursor - pos) / size);
-        v = v * 2f - Vector2.One;
-        var l = v.Length();
-        // Length is clamped at DeadZone and scaled, so l reaches 1 once the pointer is half a
+        var norm = ((cursor - pos) / size);
+        norm = norm * 2f - Vector2.One;
+        var range = norm.Length();
+        // Length is clamped at DeadZone and scaled, so range reaches 1 once the pointer is half a
         // radius or more from the centre.
-        l = MathF.Min(l, DeadZone) / DeadZone;
-        v = VectorUtility.Normalize(v) * l;
+        range = MathF.Min(range, DeadZone) / DeadZone;
+        norm = VectorUtility.Normalize(norm) * range;
         // Guards the exact centre, where the direction is undefined.
-        v = VectorUtility.CoalesceNaN(v);
+        norm = VectorUtility.CoalesceNaN(norm);
 
         // The cursor moves between 25% and 75%. Full right gives x = (1 * 0.25 + 0.5) * 100 = 75.
-        currentCursor = (v * DeadZone * 0.5f + new Vector2(0.5f)) * 100f;
+        currentCursor = (norm * DeadZone * 0.5f + new Vector2(0.5f)) * 100f;
 
         // Inside half a radius only the cursor moves and the value is kept.
-        if (l < 1f)
+        if (range < 1f)
             return;
 
         // Clockwise from the top: up gives 0, right 0.25, down 0.5, left 0.75.
-        var f = (-MathF.Atan2(v.X, v.Y) + MathF.PI)/(MathF.PI*2f);
+        var fraction = (-MathF.Atan2(norm.X, norm.Y) + MathF.PI)/(MathF.PI*2f);
 
         foreach (var snapPoint in SnapPoints)
         {
-            if (Math.Abs(f - snapPoint) > SnapTolerance)
+            if (Math.Abs(fraction - snapPoint) > SnapTolerance)
                 continue;
 
-            f = snapPoint;
+            fraction = snapPoint;
             break;
         }
 
         // Stops a jump across the top. From 0.98, a reading of 0.02 pins the value to 1 rather
         // than wrapping to 0.
-        if(!(MathF.Abs(f-Value) < 0.5f))
-            f = Value > 0.5 ? 1 : 0;
+        if(!(MathF.Abs(fraction-Value) < 0.5f))
+            fraction = Value > 0.5 ? 1 : 0;
 
-        f = MathF.Round(f, 3);
+        fraction = MathF.Round(fraction, 3);
 
         // Value is set here before the callback, so the next move compares against the latest
         // angle without waiting for the parent.
-        if (Math.Abs(Value - f) > 0.0001)
+        if (Math.Abs(Value - fraction) > 0.0001)
         {
-            Value = f;
+            Value = fraction;
 
             await ValueChanged.InvokeAsync(Value);
         }
