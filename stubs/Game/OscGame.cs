@@ -133,7 +133,7 @@ public sealed class OscGame(GameSettings settings) : IDisposable
     {
         using var stream = new MemoryStream();
         if (messages.Count == 1)
-            messages[0].Serialze(stream);
+            messages[0].Serialize(stream);
         else
             OscMessage.SerializeBundle(stream, messages);
         foreach (var target in Targets())

@@ -27,7 +27,7 @@ public class OscTests : AppTestContext
     {
         var message = OscMessage.Create("/avatar/parameters/Size", new object[] { 0.5f, 3, true, false, "avtr_x" });
         using var stream = new MemoryStream();
-        message.Serialze(stream);
+        message.Serialize(stream);
 
         Assert.Equal(ParametersMessage, stream.ToArray());
         var parsed = Assert.Single(OscMessage.Parse(ParametersMessage));

@@ -33,7 +33,7 @@ public sealed class GameTests(StateServerHost server) : AppTestContext(server.Ad
     private async Task SendAsync(UdpClient socket, string address, object value)
     {
         using var stream = new MemoryStream();
-        OscMessage.Create(address, value).Serialze(stream);
+        OscMessage.Create(address, value).Serialize(stream);
         await socket.SendAsync(stream.ToArray(), new IPEndPoint(IPAddress.Loopback, ReceivePort));
     }
 

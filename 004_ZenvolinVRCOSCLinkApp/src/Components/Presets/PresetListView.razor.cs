@@ -412,14 +412,14 @@ public class PresetListView : DisposableComponent
                 {
                     var last = index == Model.Crumbs.Count;
                     // The root crumb links to /presets, and folders link by their Id.
-                    var href = crumb != null ? $"/presets/{((IdDomain)crumb).Id}" : "/presets";
+                    var href = crumb != null ? $"/presets/{crumb.Id}" : "/presets";
                     // The root takes the avatar's name when one is known, otherwise "Presets".
                     var name = crumb?.Name ?? AvatarName ?? "Presets";
 
                     crumbs.OpenComponent<Breadcrumb>(12);
                     crumbs.AddComponentParameter(13, "class", "position-relative");
                     crumbs.AddComponentParameter(14, "Href", href);
-                    crumbs.AddComponentParameter(15, "Active", (bool?)last);
+                    crumbs.AddComponentParameter(15, "Active", last);
                     crumbs.AddAttribute(16, "ChildContent", (RenderFragment)(content =>
                     {
                         content.OpenComponent<PresetCategoryDropArea>(17);

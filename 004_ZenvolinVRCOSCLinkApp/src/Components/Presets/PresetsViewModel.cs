@@ -207,10 +207,8 @@ public class PresetsViewModel(IDbContextFactory<AppDbContext> dbf, UserPrefs use
         // avatar, no folder), then this avatar's entry, then one per folder from the root down.
         // For a path Root > A > B that is [global, avatar, Root, A, B]. Both lookups may return
         // new unsaved entries when nothing is stored.
-        var avatarSetting = await FindSettingAsync(db, CurrentAvatar!, null, ct);
-        Settings.Insert(0, avatarSetting);
-        avatarSetting = await FindSettingAsync(db, null, null, ct);
-        Settings.Insert(0, avatarSetting);
+        Settings.Insert(0, await FindSettingAsync(db, CurrentAvatar!, null, ct));
+        Settings.Insert(0, await FindSettingAsync(db, null, null, ct));
         Reloaded?.Invoke();
     }
 
@@ -299,8 +297,7 @@ public class PresetsViewModel(IDbContextFactory<AppDbContext> dbf, UserPrefs use
             // root down to the current folder.
             results.Insert(0, category);
 
-            var settings = category.Settings;
-            settings.Category ??= category;
+            category.Settings.Category ??= category;
 
             if (!category.CategoryId.HasValue)
                 break;

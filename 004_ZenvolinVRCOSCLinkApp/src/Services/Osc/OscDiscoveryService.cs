@@ -140,7 +140,7 @@ public sealed class OscDiscoveryService : IDisposable
         if (VrchatOsc.Value?.address.Equals(service.address) is not true || VrchatOsc.Value?.port != service.port)
         {
             // Address in use?
-            if (!GetOutboundIpAdresses().Contains(service.address))
+            if (!GetOutboundIpAddresses().Contains(service.address))
                 return;
             
             _logger.LogInformation(@"VRChat OSC found: '{name}' at {address}:{port}", service.name, service.address, service.port);
@@ -197,7 +197,7 @@ public sealed class OscDiscoveryService : IDisposable
         if (VrchatOscQuery.Value?.address.Equals(service.address) is not true || VrchatOscQuery.Value?.port != service.port)
         {
             // Address in use?
-            if (!GetOutboundIpAdresses().Contains(service.address))
+            if (!GetOutboundIpAddresses().Contains(service.address))
                 return;
             
             _logger.LogInformation(@"VRChat OSC Query found: '{name}' at {address}:{port}", service.name, service.address, service.port);
@@ -209,7 +209,7 @@ public sealed class OscDiscoveryService : IDisposable
     /// Only IPv4 addresses on interfaces that are up count, so a service advertised on IPv6 is
     /// never accepted; this is re-read on every call.
     /// </summary>
-    private static IEnumerable<IPAddress> GetOutboundIpAdresses() => NetworkInterface.GetAllNetworkInterfaces()
+    private static IEnumerable<IPAddress> GetOutboundIpAddresses() => NetworkInterface.GetAllNetworkInterfaces()
         .Where(n => n.OperationalStatus == OperationalStatus.Up)
         .SelectMany(n => n.GetIPProperties().UnicastAddresses)
         .Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork)

@@ -45,7 +45,7 @@ public class OscMessage
     /// <summary>
     /// Writes the message in the OSC 1.0 format; the stream is left open.
     /// </summary>
-    public void Serialze(Stream stream)
+    public void Serialize(Stream stream)
     {
         var writer = new BinaryWriter2(stream, Encoding.UTF8, false);
         WriteString(writer, Address);
@@ -66,7 +66,7 @@ public class OscMessage
         foreach (var message in messages)
         {
             using var element = new MemoryStream();
-            message.Serialze(element);
+            message.Serialize(element);
             writer.Write((int)element.Length);
             writer.Write(element.ToArray());
         }

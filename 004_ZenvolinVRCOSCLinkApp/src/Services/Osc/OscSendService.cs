@@ -92,7 +92,7 @@ public class OscSendService(
 
             // Serialize
             using Stream s = buffer.Memory.AsStream();
-            message.Serialze(s);
+            message.Serialize(s);
 
             // Only the bytes written are sent; the stream position after serializing is the
             // message length.
@@ -120,11 +120,11 @@ public class OscSendService(
     /// </summary>
     private void OnVrchatDiscovered(object? sender, ValueChangedEventArgs<global::VRC.OSCQuery.OSCQueryServiceProfile?> e)
     {
-        global::VRC.OSCQuery.OSCQueryServiceProfile? val = e.Value;
-        if (val is null)
+        var service = e.Value;
+        if (service is null)
             return;
 
-        UpdateTarget(new IPEndPoint(val.address, val.port));
+        UpdateTarget(new IPEndPoint(service.address, service.port));
     }
 
     public void Dispose()

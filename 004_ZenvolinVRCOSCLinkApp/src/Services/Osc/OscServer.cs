@@ -19,7 +19,7 @@ public class OscServer(
     public OscDiscoveryService Discovery => discovery;
     public StateSyncService Sync => stateSync;
 
-    private CancellationTokenSource? _disposed = new();
+    private CancellationTokenSource? _cts = new();
     private Stopwatch _stopwatch = new();
     private int _sentCount = 0;
     private int _receivedCount = 0;
@@ -38,13 +38,13 @@ public class OscServer(
 
         // Awaited before the counters are attached, so messages exchanged during this start are
         // not counted.
-        await stateSync.StartAsync(_disposed!.Token);
+        await stateSync.StartAsync(_cts!.Token);
         
         sender.Sent += OnMessageSent;
         receiver.Received += OnMessageReceived;
 
         // Not awaited; the loop keeps running until the token is cancelled in Dispose.
-        StatsLoop(_disposed!.Token);
+        StatsLoop(_cts!.Token);
     }
 
     private void OnMessageSent(OscMessage message)
@@ -83,9 +83,9 @@ public class OscServer(
     {
         logger.LogDebug("Stopping");
         // Nulling after the first call makes later Dispose calls do nothing.
-        _disposed?.Cancel();
-        _disposed?.Dispose();
-        _disposed = null;
+        _cts?.Cancel();
+        _cts?.Dispose();
+        _cts = null;
     }
 }
 

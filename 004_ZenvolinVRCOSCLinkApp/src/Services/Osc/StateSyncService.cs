@@ -97,7 +97,7 @@ public class StateSyncService : IAsyncDisposable
     /// <summary>
     /// Event handler invoked whenever the load balancer writes a new parameter
     /// </summary>
-    private async void OnStateParameterWritten(StatePropertyUpdateModel model, StatePropertyUpdateType a)
+    private async void OnStateParameterWritten(StatePropertyUpdateModel model, StatePropertyUpdateType _)
     {
         // This is async void, so an exception escaping it would not reach any caller. Every
         // failure must be caught here.
@@ -357,7 +357,7 @@ public class StateSyncService : IAsyncDisposable
     private static IEnumerable<KeyValuePair<string, StatePropertyModel>> EnumerateTree(OSCQueryNode node)
     {
         // Node must be addressable, readable or writable
-        if (node.FullPath is { } p && (node is { Value.Length: > 0 } || node.HasReadAccess || node.HasWriteAccess))
+        if (node.FullPath is { } path && (node is { Value.Length: > 0 } || node.HasReadAccess || node.HasWriteAccess))
         {
             // Access is a bit sum, read = 1 and write = 2. Both give 3, ReadWrite. A node with a
             // value but neither access maps to None.
@@ -381,7 +381,7 @@ public class StateSyncService : IAsyncDisposable
                 RawAccess = (int)node.Access,
             };
 
-            yield return new(p, state);
+            yield return new(path, state);
         }
 
         // A null Contents is treated as no children. Recursion depth equals tree depth.
@@ -438,12 +438,12 @@ public class StateSyncService : IAsyncDisposable
         // Entries with neither input nor output are skipped.
         foreach (var param in config.Parameters.Where(x => x.IsValid))
         {
-            var match = param.Address;
+            var address = param.Address;
             var type = param.Type.Value;
 
             // A repeated address overwrites the earlier entry. Any type other than Bool or Int is
             // sent as float "f".
-            state.Properties[match] = new StatePropertyModel
+            state.Properties[address] = new StatePropertyModel
             {
                 Description = null,
                 OscType = type switch

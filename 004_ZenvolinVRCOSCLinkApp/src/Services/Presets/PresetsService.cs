@@ -242,13 +242,13 @@ public class PresetsService
         // ToDictionary throws if two recorded parameters share a name.
         var byName = parameters.ToDictionary(x => x.Name);
 
-        foreach (var (path, _, c) in menu.Walk())
+        foreach (var (path, _, control) in menu.Walk())
         {
             var pathList = path.Select(MenuExtensions.StripRichText).ToList();
 
             // Menu parameter names have whitespace replaced with "_" before lookup, so "A B" in
             // the menu matches a recorded "A_B".
-            if (c.Parameter != null && byName.TryGetValue(SanitizeParameter(c.Parameter), out var param))
+            if (control.Parameter != null && byName.TryGetValue(SanitizeParameter(control.Parameter), out var param))
                 param.Menus.Add(new PresetParameterMenu
                 {
                     Path = pathList,
@@ -256,9 +256,9 @@ public class PresetsService
 
             // Null entries are skipped, but i still counts them. SubParam therefore keeps the real
             // position that GetParameterName reads back with ElementAtOrDefault.
-            for (var i = 0; i < c.SubParameters.EmptyIfNull().Count; i++)
+            for (var i = 0; i < control.SubParameters.EmptyIfNull().Count; i++)
             {
-                var subParam = c.SubParameters[i];
+                var subParam = control.SubParameters[i];
                 if (subParam == null)
                     continue;
 
@@ -296,8 +296,8 @@ public class PresetsService
             }
 
             // An index past the end gives null, and that mapping is skipped.
-            if (control.SubParameters?.ElementAtOrDefault(map.SubParam.Value) is { } x)
-                return x;
+            if (control.SubParameters?.ElementAtOrDefault(map.SubParam.Value) is { } subParameter)
+                return subParameter;
         }
 
         return parameter.Name;

@@ -14,11 +14,11 @@ public partial class PresetSettingsView : ComponentBase
     [Parameter, EditorRequired] public PresetsViewModel Model { get; set; }
     public PresetSettings Settings
     {
-        // Reads the cached entry oc, refreshed from Model.Settings when its id no longer matches
-        // settingsId.
-        get => ChangeDetection.GetValue(ref oc, x => x?.Id == settingsId, Model.Settings);
+        // Reads the cached entry currentSettings, refreshed from Model.Settings when its id no longer
+        // matches settingsId.
+        get => ChangeDetection.GetValue(ref currentSettings, x => x?.Id == settingsId, Model.Settings);
         // Null keeps the current cached entry instead of clearing it; use Close to hide the modal.
-        [param: AllowNull] set => Open(oc = value ?? oc);
+        [param: AllowNull] set => Open(currentSettings = value ?? currentSettings);
     }
 
     public string GetSettingsLabel(PresetSettings settings)
@@ -43,7 +43,7 @@ public partial class PresetSettingsView : ComponentBase
     /// </summary>
     private int settingsTab = 0;
     private int? settingsId;
-    private PresetSettings oc;
+    private PresetSettings currentSettings;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
