@@ -159,20 +159,18 @@ namespace Zenvolin.DependencyInjection.Extensions
             });
         }
 
+        /// <param name="returnType">The declared type, since an async method's task is of an internal Task&lt;T&gt; subclass.</param>
         private static async Task<object?> Await(Task task, Type returnType)
         {
-            // The declared type, since an async method's task is of an internal Task<T> subclass.
-            var t = returnType;
-
             // The definition of Task<T> itself, or of a generic subclass, counts as a
             // result-carrying task; other generic tasks fall through and yield null.
-            if (t.IsGenericType && t.GetGenericTypeDefinition().IsAssignableTo(typeof(Task<>)))
+            if (returnType.IsGenericType && returnType.GetGenericTypeDefinition().IsAssignableTo(typeof(Task<>)))
             {
                 // Await<T> is closed over the task's own result type so the typed result can be
                 // awaited and boxed to object without knowing T at compile time.
                 var m = new Func<Task<object?>, Task<object?>>(Await<object?>)
                     .Method.GetGenericMethodDefinition()
-                    .MakeGenericMethod(t.GenericTypeArguments);
+                    .MakeGenericMethod(returnType.GenericTypeArguments);
 
                 // Reflection passes the task object through unchanged, so the Task<T> runtime type
                 // must match the closed parameter type.

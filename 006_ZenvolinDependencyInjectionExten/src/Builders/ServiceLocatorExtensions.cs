@@ -90,7 +90,7 @@ public static class ServiceLocatorExtensions
         // ServiceAttribute; it is kept when any of them matches.
         return locator.Filter(query => query
             .Select(x => new { x, attr = x.GetCustomAttributes<TAttribute>().FirstOrDefault(a => predicate(a)) })
-            .Where(x => x.attr != null && predicate(x.attr))
+            .Where(x => x.attr != null)
             .Select(x => x.x));
     }
 
