@@ -13,9 +13,8 @@ public class StateApiClient : BaseApiClient
 
     public async Task<StateModel?> GetStateAsync(string sessionId, CancellationToken cancellationToken = default)
     {
-        var model = await Http.GetFromJsonAsync<StateModel>($"api/states/{sessionId}", cancellationToken);
         // StateModel turns the property values into CLR values itself when it is read.
-        return model;
+        return await Http.GetFromJsonAsync<StateModel>($"api/states/{sessionId}", cancellationToken);
     }
 
     public async Task UpdateStateAsync(string sessionId, StateUpdateModel model, CancellationToken cancellationToken = default)
